@@ -1,0 +1,16 @@
+namespace Zalbevan.Devices.Zalbevan2Devices
+{
+    /// <summary>
+    /// Shows one fixed embedded image instead of drawing from the assigned actions.
+    /// </summary>
+    public class WheelToolDefault : WheelTool
+    {
+        public WheelToolDefault()
+            : base("Default")
+        {
+        }
+
+        protected override BitmapImage CreateImage()
+            => EmbeddedResources.ReadImage("Zalbevan.Zalbevan2Devices.WheelTools.WheelToolDefault.png");
+    }
+}
