@@ -2,6 +2,30 @@ namespace Zalbevan
 {
     using System;
 
+    /// <summary>
+    /// Bit flags: a single model is one bit, a family is the OR of its models, and All is every bit
+    /// (the configuration reader reads a missing attribute as UInt32.MaxValue).
+    /// </summary>
+    [Flags]
+    public enum DeviceType
+    {
+        None = 0,
+        Zalbevan10 = 0x0001,
+        Zalbevan15 = 0x0002,
+        ZalbevanCT = 0x0004,
+        Zalbevan20 = 0x0008,
+        Zalbevan30 = 0x0010,
+        Zalbevan40 = 0x0020,
+        Zalbevan50 = 0x0040,
+        Zalbevan60 = 0x0080,
+        Plugin = 0x0100,
+        ZalbevanOriginalFamily = Zalbevan10 | Zalbevan15,
+        ZalbevanCtFamily = ZalbevanCT | Zalbevan20,
+        ZalbevanLiveFamily = Zalbevan30 | Zalbevan40 | Zalbevan50,
+        ZalbevanBlockFamily = Zalbevan60,
+        All = -1,
+    }
+
     public static class DeviceHelpers
     {
         public static Boolean IsZalbevanDevice(Int32 vid) => 0x2EC2 == vid;

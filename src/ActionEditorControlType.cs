@@ -1,0 +1,13 @@
+namespace Zalbevan
+{
+    public enum ActionEditorControlType
+    {
+        Hidden,
+        Label,
+        Separator,
+        Textbox,
+        KeyboardKey,
+        NumericUpDown,
+        Slider,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalbevan
+{
+    public enum ActionEditorKeyboardKeyBehavior
+    {
+        KeyboardKey,
+        KeyboardChar,
+    }
+}

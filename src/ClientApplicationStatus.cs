@@ -1,0 +1,9 @@
+namespace Zalbevan
+{
+    public enum ClientApplicationStatus
+    {
+        Unknown = 0,
+        NotInstalled,
+        Installed,
+    }
+}

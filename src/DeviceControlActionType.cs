@@ -1,0 +1,9 @@
+namespace Zalbevan
+{
+    public enum DeviceControlActionType
+    {
+        None = 0,
+        Command,
+        Adjustment,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalbevan
+{
+    public enum DeviceControlCode
+    {
+        None = 0,
+    }
+}

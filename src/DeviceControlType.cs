@@ -1,0 +1,9 @@
+namespace Zalbevan
+{
+    public enum DeviceControlType
+    {
+        None = 0,
+        Button,
+        Encoder,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zalbevan
+{
+    public enum FileSystemWatchdogEventType
+    {
+        None = 0,
+        Created,
+        Modified,
+        Deleted,
+    }
+}

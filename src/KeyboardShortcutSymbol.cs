@@ -1,0 +1,63 @@
+namespace Zalbevan
+{
+    using System;
+
+    /// <summary>
+    /// Key keywords of KeyboardApi.SendShortcut ("{ENTER}"); each value is its virtual-key code.
+    /// </summary>
+    public enum KeyboardShortcutSymbol : UInt16
+    {
+        BACKSPACE = VirtualKeyCode.Back,
+        BS = VirtualKeyCode.Back,
+        TAB = VirtualKeyCode.Tab,
+        ENTER = VirtualKeyCode.Return,
+        BREAK = VirtualKeyCode.Break,
+        CAPSLOCK = VirtualKeyCode.Caps,
+        ESC = VirtualKeyCode.Escape,
+        SPACE = VirtualKeyCode.Space,
+        PGUP = VirtualKeyCode.PageUp,
+        PGDN = VirtualKeyCode.PageDown,
+        END = VirtualKeyCode.End,
+        HOME = VirtualKeyCode.Home,
+        LEFT = VirtualKeyCode.ArrowLeft,
+        UP = VirtualKeyCode.ArrowUp,
+        RIGHT = VirtualKeyCode.ArrowRight,
+        DOWN = VirtualKeyCode.ArrowDown,
+        PRTSC = VirtualKeyCode.PrintScreen,
+        INS = VirtualKeyCode.Insert,
+        DEL = VirtualKeyCode.Delete,
+        F1 = VirtualKeyCode.F1,
+        F2 = VirtualKeyCode.F2,
+        F3 = VirtualKeyCode.F3,
+        F4 = VirtualKeyCode.F4,
+        F5 = VirtualKeyCode.F5,
+        F6 = VirtualKeyCode.F6,
+        F7 = VirtualKeyCode.F7,
+        F8 = VirtualKeyCode.F8,
+        F9 = VirtualKeyCode.F9,
+        F10 = VirtualKeyCode.F10,
+        F11 = VirtualKeyCode.F11,
+        F12 = VirtualKeyCode.F12,
+        F13 = VirtualKeyCode.F13,
+        F14 = VirtualKeyCode.F14,
+        F15 = VirtualKeyCode.F15,
+        F16 = VirtualKeyCode.F16,
+        F17 = VirtualKeyCode.F17,
+        F18 = VirtualKeyCode.F18,
+        F19 = VirtualKeyCode.F19,
+        F20 = VirtualKeyCode.F20,
+        F21 = VirtualKeyCode.F21,
+        F22 = VirtualKeyCode.F22,
+        F23 = VirtualKeyCode.F23,
+        F24 = VirtualKeyCode.F24,
+        NUMLOCK = VirtualKeyCode.NumLock,
+        SCROLLLOCK = VirtualKeyCode.ScrollLock,
+        VOLUMEMUTE = VirtualKeyCode.VolumeMute,
+        VOLUMEDOWN = VirtualKeyCode.VolumeDown,
+        VOLUMEUP = VirtualKeyCode.VolumeUp,
+        MEDIANEXT = VirtualKeyCode.MediaNextTrack,
+        MEDIAPREV = VirtualKeyCode.MediaPrevTrack,
+        MEDIASTOP = VirtualKeyCode.MediaStop,
+        MEDIAPLAY = VirtualKeyCode.MediaPlay,
+    }
+}

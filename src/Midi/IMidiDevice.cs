@@ -1,0 +1,6 @@
+namespace Zalbevan.Midi
+{
+    public interface IMidiDevice
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalbevan
+{
+    public enum MouseButton
+    {
+        Left,
+        Right,
+        Middle,
+    }
+}

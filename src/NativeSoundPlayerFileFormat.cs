@@ -1,0 +1,9 @@
+namespace Zalbevan
+{
+    public enum NativeSoundPlayerFileFormat
+    {
+        Wave,
+        Mpeg3,
+        Aiff,
+    }
+}

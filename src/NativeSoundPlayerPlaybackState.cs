@@ -1,0 +1,11 @@
+namespace Zalbevan
+{
+    public enum NativeSoundPlayerPlaybackState
+    {
+        Unknown = 0,
+        NotLoaded,
+        Stopped,
+        Playing,
+        Paused,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalbevan
+{
+    public enum PluginDynamicFolderNavigation
+    {
+        None = 0,
+        ButtonArea,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalbevan
+{
+    public enum PluginPreferenceType
+    {
+        Account,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zalbevan
+{
+    public enum PluginProfileActionItemType
+    {
+        Tree,
+        TreeLevel,
+        TreeNode,
+        TreeItem,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zalbevan
+{
+    public enum PluginSettingRequestType
+    {
+        GetSetting,
+        SetSetting,
+        DeleteSetting,
+        ListSettings,
+    }
+}

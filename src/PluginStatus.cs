@@ -1,0 +1,9 @@
+namespace Zalbevan
+{
+    public enum PluginStatus
+    {
+        Normal = 0,
+        Warning,
+        Error,
+    }
+}

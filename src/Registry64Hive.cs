@@ -1,0 +1,8 @@
+namespace Zalbevan
+{
+    public enum Registry64Hive
+    {
+        CurrentUser,
+        LocalMachine,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Zalbevan
+{
+    public enum TraceType
+    {
+        Verbose,
+        Trace,
+        Warning,
+        Error,
+        Fatal,
+    }
+}
