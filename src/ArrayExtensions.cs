@@ -100,5 +100,7 @@ namespace Zalbevan
         public static Boolean ContainsNoCase(this String[] array, String stringToFind) => array.IndexOfNoCase(stringToFind) >= 0;
 
         public static Int32 IndexOfNoCase(this String[] array, String stringToFind) => array == null ? -1 : Array.FindIndex(array, s => s.EqualsNoCase(stringToFind));
+
+        public static Int32 IndexOf<T>(this T[] array, Func<T, Boolean> predicate) => array == null ? -1 : Array.FindIndex(array, e => predicate(e));
     }
 }

@@ -6,8 +6,6 @@ namespace Zalbevan
 
     using SkiaSharp;
 
-    using Zalbevan.MediaDeviceLibrary;
-
     /// <summary>
     /// Provides methods and properties to build a <see cref="BitmapImage"/> bitmap.
     /// </summary>
@@ -513,7 +511,8 @@ namespace Zalbevan
                 // line's measured bounds.
                 if (lineHeight <= 0)
                 {
-                    paint.MeasureText(lines[0], out var bounds);
+                    var bounds = new SKRect();
+                    paint.MeasureText(lines[0], ref bounds);
                     lineHeight = (Int32)Math.Ceiling(bounds.Height);
                 }
 

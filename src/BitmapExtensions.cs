@@ -5,7 +5,7 @@ namespace Zalbevan
     using SK = global::SkiaSharp;
     public static class BitmapExtensions
     {
-        public static System.Drawing.Bitmap ToBitmap(this byte[] imageBytes)
+        public static System.Drawing.Bitmap ToDrawingBitmap(this byte[] imageBytes)
         {
             if (imageBytes == null)
             {

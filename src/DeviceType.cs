@@ -45,6 +45,24 @@ namespace Zalbevan
                                                                                                            (deviceId.ContainsNoCase("PID_0002")));
 
         public static Boolean IsAtmelDevice(this String deviceId) => deviceId.ContainsNoCase("VID_03EB") && deviceId.ContainsNoCase("PID_2FF4");
+
+        /// <summary>
+        /// Reads "code,modifier,modifier..."; an unknown code gives Code 0, which callers drop.
+        /// </summary>
+        public static DeviceControl GetDeviceControl(this String controlName, DeviceControlType controlType)
+        {
+            var parts = controlName.SplitCsv(',');
+            var modifiers = 0;
+            for (var i = 1; i < parts.Length; i++)
+            {
+                modifiers |= (Int32)parts[i].GetDeviceControlModifier();
+            }
+            return new DeviceControl(controlType, (Int32)parts.GetItem(0).GetDeviceControlCode(), (DeviceControlModifier)modifiers);
+        }
+
+        public static DeviceControlCode GetDeviceControlCode(this String controlCode) => controlCode.GetEnumValue(DeviceControlCode.None);
+
+        public static DeviceControlModifier GetDeviceControlModifier(this String modifier) => modifier.GetEnumValue(DeviceControlModifier.None);
     }
 
     public static class DeviceTypeExtensions
@@ -142,12 +160,12 @@ namespace Zalbevan
 
         public static Int32 GetDeviceTypeNumber(this DeviceType deviceType)
         {
-            // Only names exactly 11 characters long work here: a 9-character prefix plus two
+            // Only names exactly 10 characters long work here: the 8-character prefix plus two
             // digits, as Zalbevan40 gives 40.
             var deviceTypeString = deviceType.ToString();
-            if (deviceTypeString.StartsWithNoCase("Zalbevan") && 11 == deviceTypeString.Length) // e.g., Zalbevan40
+            if (deviceTypeString.StartsWithNoCase("Zalbevan") && 10 == deviceTypeString.Length) // e.g., Zalbevan40
             {
-                deviceTypeString = deviceTypeString.Substring(9, 2);
+                deviceTypeString = deviceTypeString.Substring(8, 2);
                 if (Int32.TryParse(deviceTypeString, out var typeNumber))
                 {
                     return typeNumber;

@@ -211,6 +211,15 @@ namespace Zalbevan
       }
 
       /// <summary>
+      /// Finds the index of the first item that matches; a null list finds nothing.
+      /// </summary>
+      public static bool TryGetIndexOf<T>(this List<T> list, Func<T, bool> predicate, out int index)
+      {
+         index = list?.FindIndex(item => predicate(item)) ?? -1;
+         return index >= 0;
+      }
+
+      /// <summary>
       /// Compare two dictionaries if they have the same items.
       /// </summary>
       /// <typeparam name="TKey">The type of the keys.</typeparam>

@@ -358,6 +358,12 @@ namespace Zalbevan
             return hash;
         }
 
+        /// <summary>
+        /// The DisplayName attribute of the enum member, or the member name when it has none.
+        /// </summary>
+        public static String GetDisplayName(this Enum value)
+            => (value.GetType().GetField(value.ToString())?.GetCustomAttributes(typeof(DisplayNameAttribute), false).FirstOrDefault() as DisplayNameAttribute)?.Name ?? value.ToString();
+
         public static T GetCustomAttribute<T>(this Object obj, Boolean inherit)
             where T : Attribute
             => obj?.GetType().GetCustomAttributes(typeof(T), inherit).FirstOrDefault() as T;

@@ -407,6 +407,16 @@ namespace Zalbevan
 
             return true;
         }
+        /// <summary>
+        /// Member names match ignoring case; an empty or unknown text gives defaultValue.
+        /// </summary>
+        public static T GetEnumValue<T>(this String text, T defaultValue) where T : struct => TryGetEnumValue(text, out T value) ? value : defaultValue;
+        public static Boolean TryGetEnumValue<T>(this String text, out T value) where T : struct
+        {
+            value = default;
+            return !IsNullOrEmpty(text) && Enum.TryParse(text, true, out value);
+        }
+
         public static Boolean IsHexString(this String text)
         {
             if (IsNullOrEmpty(text))

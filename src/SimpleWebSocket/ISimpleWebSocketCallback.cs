@@ -3,6 +3,23 @@ namespace Zalbevan.SimpleWebSocket
     using System;
 
     /// <summary>
+    /// Receives what the listener of a WebSocket connection hears.
+    /// </summary>
+    public interface ISimpleWebSocketCallback
+    {
+        void OnConnectionOpen();
+
+        void OnConnectionClosed();
+
+        void OnErrorReceived(String message, Exception ex);
+
+        /// <summary>
+        /// Gets the raw bytes of a binary frame, message header included.
+        /// </summary>
+        void OnMessageReceived(Byte[] data);
+    }
+
+    /// <summary>
     /// Contains arguments for a closed connection event.
     /// </summary>
     public class ConnectionClosedEventArgs : EventArgs

@@ -6,7 +6,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
     public class WheelToolDefault : WheelTool
     {
         public WheelToolDefault()
-            : base("Default")
+            : base("Default", null)
         {
         }
 
