@@ -81,7 +81,7 @@ namespace Zalbevan.Tests
                         break;
                     }
                 }
-                Assert.Equal(new[] { FileSystemWatchdogEventType.Created, FileSystemWatchdogEventType.Modified, FileSystemWatchdogEventType.Deleted }, seen);
+                Assert.Equal(new[] { FileSystemWatchdogEventType.Created, FileSystemWatchdogEventType.Modified, FileSystemWatchdogEventType.Deleted }, seen.ToArray());
             }
         }
 
