@@ -86,7 +86,7 @@ namespace Zalbevan
                     {
                         return false;
                     }
-                    found = this._order.Remove(key);
+                    found = this._order.RemoveAll(k => this._cache.Comparer.Equals(k, key)) > 0;
                 }
                 this._order.Insert(0, key);
                 return !found;
