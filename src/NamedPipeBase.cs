@@ -58,20 +58,24 @@ namespace Zalbevan
         {
             try
             {
-                // Permissions
-                var security = new PipeSecurity();
-                var sidEveryone = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
-                security.AddAccessRule(new PipeAccessRule(sidEveryone, PipeAccessRights.ReadWrite, AccessControlType.Allow));
-                // SetAccessRule replaces any existing rule for authenticated users rather than
-                // adding to it.
-                var sidAuthenticated = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
-                security.SetAccessRule(new PipeAccessRule(sidAuthenticated, PipeAccessRights.ReadWrite, AccessControlType.Allow));
-                security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Owner, PipeAccessRights.FullControl, AccessControlType.Allow));
+                // Permissions (Windows only: elsewhere pipe security and message mode are not supported)
+                PipeSecurity security = null;
+                if (Helpers.IsWindows())
+                {
+                    security = new PipeSecurity();
+                    var sidEveryone = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+                    security.AddAccessRule(new PipeAccessRule(sidEveryone, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                    // SetAccessRule replaces any existing rule for authenticated users rather than
+                    // adding to it.
+                    var sidAuthenticated = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
+                    security.SetAccessRule(new PipeAccessRule(sidAuthenticated, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                    security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Owner, PipeAccessRights.FullControl, AccessControlType.Allow));
+                }
 
                 while (true) // for ever
                 {
                     // Serve connection
-                    var stream = new NamedPipeServerStream(_thisPipeName, PipeDirection.InOut, 10, PipeTransmissionMode.Message, PipeOptions.WriteThrough | PipeOptions.Asynchronous, 4096, 4096, security);
+                    var stream = new NamedPipeServerStream(_thisPipeName, PipeDirection.InOut, 10, Helpers.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.WriteThrough | PipeOptions.Asynchronous, 4096, 4096, security);
                     try
                     {
                         var iar = stream.BeginWaitForConnection(this.HandleConnection, stream);

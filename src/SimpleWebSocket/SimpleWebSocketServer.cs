@@ -64,7 +64,7 @@ namespace Zalbevan.SimpleWebSocket
                 }
 
                 // Get free port
-                var port = 0;
+                var port = fixedPort;
                 if (port <= 0)
                 {
                     port = NetworkHelpers.GetFreeTcpPort();

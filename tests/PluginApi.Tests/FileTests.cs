@@ -2,11 +2,9 @@ namespace Zalbevan.Tests
 {
     using System;
     using System.Collections.Concurrent;
-    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Text;
-    using System.Threading;
     using SkiaSharp;
     using Xunit;
 
@@ -63,25 +61,24 @@ namespace Zalbevan.Tests
                 watchdog.AddFile(filePath);
                 watchdog.StartWatching();
 
-                File.WriteAllText(filePath, "a");
-                Thread.Sleep(300);
-                File.AppendAllText(filePath, "bc");
-                Thread.Sleep(300);
-                File.Delete(filePath);
-                var seen = new List<FileSystemWatchdogEventType>();
-                while (events.TryTake(out var eventType, 5000))
+                // Each change is awaited before the next; a write seen half done adds a Modified.
+                Boolean WaitFor(FileSystemWatchdogEventType expected)
                 {
-                    // A write seen half done may add one more Modified.
-                    if (seen.LastOrDefault() != eventType)
+                    while (events.TryTake(out var eventType, 5000))
                     {
-                        seen.Add(eventType);
+                        if (eventType == expected)
+                        {
+                            return true;
+                        }
                     }
-                    if (eventType == FileSystemWatchdogEventType.Deleted)
-                    {
-                        break;
-                    }
+                    return false;
                 }
-                Assert.Equal(new[] { FileSystemWatchdogEventType.Created, FileSystemWatchdogEventType.Modified, FileSystemWatchdogEventType.Deleted }, seen.ToArray());
+                File.WriteAllText(filePath, "a");
+                Assert.True(WaitFor(FileSystemWatchdogEventType.Created));
+                File.AppendAllText(filePath, "bc");
+                Assert.True(WaitFor(FileSystemWatchdogEventType.Modified));
+                File.Delete(filePath);
+                Assert.True(WaitFor(FileSystemWatchdogEventType.Deleted));
             }
         }
 

@@ -1,0 +1,63 @@
+namespace Zalbevan.Tests
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Text;
+    using Zalbevan.SimpleWebSocket;
+    using Xunit;
+
+    public class ConnectionTests
+    {
+        private class EchoServer : SimpleWebSocketServer
+        {
+            private readonly Int32 _port;
+
+            public EchoServer(Int32 port) : base(Encoding.UTF8) => this._port = port;
+
+            public override Boolean Start() => this.StartServer(this._port, "/echo", null);
+
+            protected override String ProcessMessage(String message) => "echo " + message;
+
+            protected override void ProcessEvent(String message) => this.SendEvent("event " + message);
+        }
+
+        [Fact]
+        public void WebSocketClientAndServerExchangeRequestResponseAndEvent()
+        {
+            var port = NetworkHelpers.GetFreeTcpPort();
+            using (var server = new EchoServer(port))
+            using (var client = new SimpleWebSocketClient())
+            {
+                Assert.True(server.Start());
+                Assert.Equal(port, server.Port);
+                var events = new BlockingCollection<String>();
+                client.EventReceived += (s, e) => events.Add(Encoding.UTF8.GetString(e.Data));
+                Assert.True(client.Connect($"ws://127.0.0.1:{port}/echo"));
+
+                Assert.True(client.SendAndReceive("hello", out var response));
+                Assert.Equal("echo hello", response);
+
+                Assert.True(client.Send("ping"));
+                Assert.True(events.TryTake(out var received, 5000));
+                Assert.Equal("event ping", received);
+            }
+        }
+
+        [Fact]
+        public void NamedPipeServerAndClientExchangeRequestAndResponse()
+        {
+            var name = "PluginApiTests" + Guid.NewGuid().ToString("N");
+            using (var server = new NamedPipeServer(name))
+            using (var client = new NamedPipeClient(name))
+            {
+                server.Start(request => "reply to " + request);
+                client.Start(request => "client got " + request);
+
+                Assert.True(client.SendAndReceive("question", out var response));
+                Assert.Equal("reply to question", response);
+                Assert.True(server.SendAndReceive("notice", out response));
+                Assert.Equal("client got notice", response);
+            }
+        }
+    }
+}
