@@ -21,8 +21,8 @@ namespace Zalbevan
             this._action = action ?? throw new ArgumentNullException(nameof(action));
             this._ownerName = ownerName;
 
+            // The chained constructor already hooks the delay timer.
             this._delayTimer.AutoReset = false;
-            this._delayTimer.Elapsed += this.OnDelayTimerElapsed;
         }
 
         public BackgroundTask([NotNull] EventWaitHandle waitingResetEvent, [NotNull] Action action, [NotNull] String ownerName)
