@@ -120,6 +120,13 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
+        public void DeviceTypeNumberComesFromTheModelName()
+        {
+            Assert.Equal(40, DeviceType.Zalbevan40.GetDeviceTypeNumber());
+            Assert.Throws<NotSupportedException>(() => DeviceType.ZalbevanCT.GetDeviceTypeNumber());
+        }
+
+        [Fact]
         public void IndexedCacheDropsTheLeastRecentlyUsed()
         {
             var cache = new IndexedCacheNoCase<Int32>(2);
