@@ -1,6 +1,10 @@
 namespace Zalbevan
 {
+    using System;
+
     public interface INativeUsbEvents
     {
+        event EventHandler<NativeUsbDevice> DeviceArrived;
+        event EventHandler<NativeUsbDevice> DeviceRemoved;
     }
 }

@@ -1,0 +1,6 @@
+namespace Zalbevan
+{
+    public class ZalbevanMidiDevices : IZalbevanMidiDevices
+    {
+    }
+}
