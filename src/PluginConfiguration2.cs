@@ -210,7 +210,7 @@ namespace Zalbevan
                 "@UserMacroAdjustment"
             };
 
-            for (int i = 0; i < pluginLayout2PageItems.Count - 1; i++)
+            for (int i = 0; i < pluginLayout2PageItems.Count; i++)
             {
                 // The match is a substring match, case-insensitive, so any parameter containing
                 // parameterName is cleared. For example, "Zoom" also clears "ZoomIn". A cleared
