@@ -1369,6 +1369,7 @@ namespace Zalbevan {
             NativeGui = NativeApi.GetNativeGui();
             ClientApplication = clientApplication;
             KeyboardApi = new KeyboardApi(NativeMethods);
+            Localization = new PluginLocalizationEngine(Assembly);
 
             LoadConfiguration();
             LoadConfiguration2();
