@@ -223,6 +223,9 @@ namespace Zalbevan {
                     // The action leaves the action table and all layouts before its OnUnload runs.
                     // OnUnload is limited to 5000 ms and its result is ignored.
                     RemoveAction(action.Name);
+                    if (action.HasReset) {
+                        RemoveAction(action.GetResetActionName());
+                    }
                     ObjectExtensions.TryInvokeMethodWithTimeout(action, "OnUnload", ActionEditorActionLoadAndUnloadTimeout, Array.Empty<object>());
                     action.Terminate();
                 } catch (Exception e) {
@@ -573,6 +576,9 @@ namespace Zalbevan {
             foreach (T dynamicAction in dynamicActions) {
                 try {
                     RemoveAction(dynamicAction.Name);
+                    if (dynamicAction.HasReset) {
+                        RemoveAction(dynamicAction.GetResetActionName());
+                    }
                     Helpers.TryExecuteBooleanFunc(new Func<bool>(dynamicAction.Unload), ActionEditorActionLoadAndUnloadTimeout);
                 } catch (Exception e) {
                     Tracer.Warning(e, "Cannot remove dynamic action '" + dynamicAction.Name + "'");

@@ -9,6 +9,7 @@ namespace Zalbevan2Mac.Native
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
     using System.Threading;
     using Zalbevan;
@@ -53,7 +54,7 @@ namespace Zalbevan2Mac.Native
         public INativeBlock GetNativeBlock() => null;
 
         public Int32 GetProcessId(String processName)
-            => Process.GetProcessesByName(processName).Select(p => p.Id).DefaultIfEmpty(-1).Min();
+            => GetProcesses().Where(p => p.Value == processName).Select(p => p.Key).DefaultIfEmpty(-1).Min();
 
         /// <summary>
         /// There is no foreground window here: the active process is this one until another is
@@ -98,8 +99,21 @@ namespace Zalbevan2Mac.Native
                 using (var process = Process.GetProcessById(processId))
                 {
                     process.Kill();
-                    return process.WaitForExit(Math.Max(timeoutInMilliseconds, 1000));
                 }
+
+                // Process.WaitForExit does not wait for a process that is not a child here.
+                var stopwatch = Stopwatch.StartNew();
+                while (GetProcesses().ContainsKey(processId))
+                {
+                    if (stopwatch.ElapsedMilliseconds > Math.Max(timeoutInMilliseconds, 1000))
+                    {
+                        return false;
+                    }
+
+                    Thread.Sleep(50);
+                }
+
+                return true;
             }
             catch (Exception ex)
             {
@@ -149,7 +163,10 @@ namespace Zalbevan2Mac.Native
             {
                 try
                 {
-                    processes[process.Id] = process.ProcessName;
+                    if (!IsZombie(process.Id))
+                    {
+                        processes[process.Id] = process.ProcessName;
+                    }
                 }
                 catch (InvalidOperationException)
                 {
@@ -159,6 +176,22 @@ namespace Zalbevan2Mac.Native
             }
 
             return processes;
+        }
+
+        /// <summary>
+        /// An exited process whose parent has not reaped it is still listed; it counts as exited.
+        /// </summary>
+        private static Boolean IsZombie(Int32 processId)
+        {
+            try
+            {
+                var stat = File.ReadAllText($"/proc/{processId}/stat");
+                return stat[stat.LastIndexOf(')') + 2] == 'Z';
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>
