@@ -139,6 +139,10 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             this.NativeMethods = this.NativeApi?.GetNativeMethods();
             this.Plugin = plugin;
             this.Owner = owner;
+            if (owner is PluginLayout2WheelPage wheelPage)
+            {
+                wheelPage.ParameterModified += this.OnWheelPageParameterModified;
+            }
             this.UpdateParameters(parameters);
         }
 
@@ -233,7 +237,12 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         /// <summary>
         /// Handles WheelPage parameter modified event.
         /// </summary>
-        private void OnWheelPageParameterModified(Object sender, PluginLayout2WheelPage.WheelPageParameterModifiedEventArgs e) => this.OnParameterModified(e.ParameterName);
+        private void OnWheelPageParameterModified(Object sender, PluginLayout2WheelPage.WheelPageParameterModifiedEventArgs e)
+        {
+            // The tool holds a copy of the page's parameters, so the new value is taken over first.
+            this._parameters[e.ParameterName] = ((PluginLayout2WheelPage)sender).Parameters[e.ParameterName];
+            this.OnParameterModified(e.ParameterName);
+        }
 
         /// <summary>
         /// Handles an action.
