@@ -83,7 +83,7 @@ namespace Zalbevan
         /// Encoder presses map to the adjustment's reset, so names are listed only when the
         /// adjustment has one. The names reuse the adjustment name, not a separate reset name.
         /// </summary>
-        public override IEnumerable<String> GetEncoderPressActionNames()
+        public override IEnumerable<String> GetEncoderPressActionNames(DeviceType deviceType)
         {
             var result = new List<String>();
             if (this._pluginDynamicAdjustment != null && this._pluginDynamicAdjustment.HasReset)
