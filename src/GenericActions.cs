@@ -272,9 +272,8 @@ namespace Zalbevan
         {
             lock (_actionParameters)
             {
-                // ByName is case-insensitive through HasName, but the parameter cache and the
-                // switch below use the name exactly as passed. An action found under a different
-                // casing falls to the default branch and caches an empty array under that casing.
+                // ByName and the parameter cache are case-insensitive, so the switch below goes by
+                // the catalogue's own name: every casing gets the same parameters.
                 PluginAction action = ByName(actionName);
                 if (action == null)
                 {
@@ -292,9 +291,7 @@ namespace Zalbevan
 
                 List<PluginActionParameter> parameters = new List<PluginActionParameter>();
 
-                // The switch matches exact case. Names that differ only in case from these labels
-                // reach the default branch and get an empty parameter array.
-                switch (actionName)
+                switch (action.Name)
                 {
                     case "@ActivateAnyClientApplication":
                         {
