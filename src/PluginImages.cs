@@ -16,7 +16,7 @@ namespace Zalbevan
 
         public Byte[] GetImageBytes(String imageName, String imageLibrary, PluginImageSize imageSize)
         {
-            var libraryName = imageLibrary ?? "Zalbevan.zip"; // CommonStrings.DefaultImageLibraryName, once CommonStrings builds
+            var libraryName = imageLibrary ?? CommonStrings.DefaultImageLibraryName;
             // A library that cannot be read is remembered as null, so it is not read again.
             var library = this._libraries.GetOrAdd(libraryName, name =>
             {
