@@ -430,9 +430,10 @@ namespace Zalbevan
             {
                 xmlWriter.WriteStartElement(actionItemType);
 
-                // Every group element is written even when it has no actions. The loader therefore
-                // finds the group and gets an empty array, not null.
-                foreach (var actionItem in actionItems)
+                // Every group element is written even when it has no actions, or none was read (a
+                // missing group loads as null). The loader therefore finds the group and gets an
+                // empty array, not null.
+                foreach (var actionItem in actionItems ?? Array.Empty<PluginActionItem>())
                 {
                     xmlWriter.WriteStartElement("action");
 
