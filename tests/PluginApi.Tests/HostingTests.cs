@@ -1,0 +1,150 @@
+namespace Zalbevan.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Diagnostics;
+    using System.Globalization;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+    using System.Threading;
+    using Xunit;
+
+    /// <summary>
+    /// Drives a plugin the way the device service does: the native layer from NativeApiLoader,
+    /// the private loaders by reflection, then the public calls.
+    /// </summary>
+    public class HostingTests
+    {
+        private static readonly Lazy<INativeApi> NativeApi = new Lazy<INativeApi>(() => NativeApiLoader.Load(null));
+
+        private static readonly String AdjustmentName = typeof(TestAdjustment).FullName;
+
+        private static TestPlugin Load(String bundleName = "none")
+        {
+            var plugin = new TestPlugin();
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            var application = new TestApplication(bundleName);
+            typeof(ClientApplication).GetMethod("InternalLoad", flags).Invoke(application, new Object[] { plugin, NativeApi.Value });
+            typeof(Plugin).GetMethod("InternalLoad", flags).Invoke(plugin, new Object[] { NativeApi.Value, application });
+            Assert.True(plugin.TryLoad());
+            return plugin;
+        }
+
+        private static ActionString Action<T>(String parameter = null) => new ActionString("Test", typeof(T).FullName, parameter);
+
+        private static String Next(TestPlugin plugin) => plugin.Calls.TryTake(out var call, 5000) ? call : "timeout";
+
+        [Fact]
+        public void LoadFindsActionsAndPagesAndUnloadRemovesThem()
+        {
+            var plugin = Load();
+            var command = plugin.DynamicCommands.GetActions().OfType<TestCommand>().Single();
+            var page = plugin.DynamicButtonPages.GetPages().OfType<TestPage>().Single();
+            Assert.Equal("main", plugin.Modes.Single().Name);
+            Assert.True(command.IsLoaded);
+            Assert.Equal($"{plugin.ServiceEvents.GetCallbackUrlBase()}/preference/account/login", ((PluginPreferenceAccount)plugin.PluginPreferences.Single()).LoginUrl);
+            Assert.Subset(new HashSet<String>(plugin.GetActions().Select(a => a.Name)), new HashSet<String> { command.Name, AdjustmentName, "Reset" + AdjustmentName, page.CommandName });
+
+            plugin.TryUnload();
+            Assert.False(command.IsLoaded);
+            Assert.DoesNotContain(plugin.GetActions(), a => a.Name.EndsWith(AdjustmentName) || a.Name == command.Name);
+            plugin.Dispose();
+        }
+
+        [Fact]
+        public void CommandsAndAdjustmentsReachTheirHandlersInQueueOrder()
+        {
+            var plugin = Load();
+            plugin.EnqueueCommand(Action<TestCommand>("a"), null);
+            plugin.EnqueueCommand(new ActionString("Test", "Unknown", null), null);
+            plugin.EnqueueCommand(new ActionString(Action<TestAdjustment>().ToResetString()), null);
+            Assert.Equal(new[] { "command a", "plugin Unknown", "reset" }, new[] { Next(plugin), Next(plugin), Next(plugin) });
+
+            plugin.EnqueueAdjustment(Action<TestAdjustment>(), null, 3);
+            Assert.Equal("adjustment 3", Next(plugin));
+            plugin.EnqueueAdjustment(new ActionString("Test", "Unknown", null), null, -2);
+            Assert.Equal("plugin Unknown -2", Next(plugin));
+            plugin.TryUnload();
+            plugin.Dispose();
+        }
+
+        [Fact]
+        public void DisplayNamesImagesAndValuesComeThroughTheProxies()
+        {
+            var plugin = Load();
+            Assert.True(plugin.TryGetActionDisplayNameProxy(Action<TestCommand>("a"), PluginImageSize.None, out var displayName));
+            Assert.Equal("Switch a", displayName);
+            Assert.Equal("Level", plugin.GetActionDisplayName(Action<TestAdjustment>()));
+            Assert.Equal(" ", plugin.GetActionDisplayName(new ActionString(ActionString.NoAction), PluginImageSize.Width90));
+            var culture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("de");
+            var germanPlugin = Load();
+            Thread.CurrentThread.CurrentUICulture = culture;
+            Assert.True(germanPlugin.TryGetActionDisplayNameProxy(Action<TestCommand>("a"), PluginImageSize.None, out displayName));
+            Assert.Equal("Schalter a", displayName);
+            germanPlugin.Dispose();
+
+            Assert.True(plugin.TryGetActionImageProxy(Action<TestCommand>("a"), PluginImageSize.Width60, out var image));
+            Assert.Equal(50, image.Width);
+            Assert.True(plugin.TryGetActionLibraryImageProxy(Action<TestAdjustment>(), out var imageName, out var libraryName));
+            Assert.Equal("level.png Test.zip", imageName + " " + libraryName);
+
+            plugin.Level = 7;
+            Assert.True(plugin.TryGetAdjustmentValueProxy(AdjustmentName, null, out var value));
+            Assert.Equal("7%", value);
+            Assert.False(plugin.TryGetAdjustmentValueProxy("Unknown", null, out _));
+            plugin.TryUnload();
+            plugin.Dispose();
+        }
+
+        [Fact]
+        public void ClientApplicationFollowsTheProcessEvents()
+        {
+            // A copy of "yes" runs without arguments until it is stopped, as a started
+            // application does; "open -b NAME" of stubs/bin starts it from PATH.
+            var name = $"zlbv{Process.GetCurrentProcess().Id}";
+            var directory = Path.Combine(Path.GetTempPath(), name);
+            Directory.CreateDirectory(directory);
+            File.Copy("/usr/bin/yes", Path.Combine(directory, name), true);
+            var stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(HostingTests).Assembly.Location), "../../../../../stubs/bin"));
+            Environment.SetEnvironmentVariable("PATH", $"{stubs}:{directory}:{Environment.GetEnvironmentVariable("PATH")}");
+
+            var plugin = Load(name);
+            var application = plugin.ClientApplication;
+            var events = new System.Collections.Concurrent.BlockingCollection<String>();
+            application.ApplicationStarted += (s, e) => events.Add("started");
+            application.ApplicationStopped += (s, e) => events.Add("stopped");
+            application.ApplicationActivated += (s, e) => events.Add("activated");
+            application.ApplicationDeactivated += (s, e) => events.Add("deactivated");
+            String NextEvent() => events.TryTake(out var e, 5000) ? e : "timeout";
+            try
+            {
+                Assert.False(plugin.IsRunning());
+                application.Start();
+                Assert.Equal("started", NextEvent());
+                Assert.True(plugin.IsRunning());
+                Assert.False(plugin.IsActive());
+
+                application.Activate();
+                Assert.Equal("activated", NextEvent());
+                Assert.True(plugin.IsActive());
+                NativeApi.Value.GetNativeMethods().ActivateProcess(Process.GetCurrentProcess().Id);
+                Assert.Equal("deactivated", NextEvent());
+                Assert.False(plugin.IsActive());
+
+                Assert.True(application.Exit(1000));
+                Assert.Equal("stopped", NextEvent());
+                Assert.False(plugin.IsRunning());
+            }
+            finally
+            {
+                foreach (var process in Process.GetProcessesByName(name))
+                {
+                    process.Kill();
+                }
+                plugin.Dispose();
+            }
+        }
+    }
+}
