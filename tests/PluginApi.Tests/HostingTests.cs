@@ -144,6 +144,7 @@ namespace Zalbevan.Tests
                     process.Kill();
                 }
                 plugin.Dispose();
+                Directory.Delete(directory, true);
             }
         }
     }
