@@ -21,6 +21,8 @@ namespace Zalbevan.Tests
             Tracer.EnableLogFileIfRequired();
             Assert.True(Tracer.IsLogFileEnabled());
             Tracer.Warning("tracer line");
+            // Plugins made by other tests may have fixed the plugin log folder already.
+            typeof(PluginLogFile).GetField("_logDirectoryPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             new PluginLogFile("DemoPlugin.dll").Info("plugin line");
             Tracer.EnableLogFile(false);
             Tracer.Warning("line after disabling");
