@@ -81,9 +81,11 @@ namespace Zalbevan
         {
             try
             {
-                if (createFileDirectory)
+                // A bare file name has no folder to create.
+                var directoryPath = Path.GetDirectoryName(path);
+                if (createFileDirectory && !String.IsNullOrEmpty(directoryPath))
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    Directory.CreateDirectory(directoryPath);
                 }
 
                 action();
