@@ -1036,7 +1036,7 @@ namespace Zalbevan {
         protected void OnAdjustmentValueChanged(string actionName, string actionParameter, bool affectsAllParameters) {
             var handler = AdjustmentValueChanged;
             if (handler != null) {
-                Helpers.BeginInvoke(handler, this, new ActionStateChangedEventArgs(Name, actionName, actionParameter, false));
+                Helpers.BeginInvoke(handler, this, new ActionStateChangedEventArgs(Name, actionName, actionParameter, affectsAllParameters));
             }
         }
 

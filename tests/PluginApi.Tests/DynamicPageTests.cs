@@ -75,6 +75,10 @@ namespace Zalbevan.Tests
             Assert.Equal(mixer.AdjustmentName, changed.ActionName);
             Assert.True(plugin.TryGetAdjustmentValueProxy(mixer.AdjustmentName, "master", out var value));
             Assert.Equal("3 %", value);
+            // A change without a parameter tells the host that every parameter of the dial changed.
+            plugin.EnqueueAdjustment(new ActionString(plugin.Name, mixer.AdjustmentName, null), null, 1);
+            Assert.True(values.TryTake(out changed, 5000));
+            Assert.True(changed.AffectsAllParameters);
 
             plugin.EnqueueCommand(new ActionString(plugin.Name, mixer.CommandName, "mute"), null);
             Assert.True(pagesChanged.TryTake(out var pageChanged, 5000));
