@@ -33,6 +33,19 @@ namespace Zalbevan.Tests
             this.AddState("on", "Muted", null);
             this.AddState("off", "Unmuted", null);
         }
+
+        protected override BitmapImage GetCommandImage(String actionParameter, Int32 stateIndex, PluginImageSize imageSize)
+        {
+            if (stateIndex != 0)
+            {
+                return null;
+            }
+
+            using (var bitmapBuilder = new BitmapBuilder(imageSize))
+            {
+                return bitmapBuilder.ToImage();
+            }
+        }
     }
 
     // Plugin author's code: a fan with three speeds.
@@ -82,7 +95,7 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
-        public void HostAsksDynamicCommandForStateNames()
+        public void HostAsksDynamicCommandForStateNamesAndImages()
         {
             var plugin = PluginHost.Load(new TestPlugin());
             var name = typeof(MuteCommand).FullName;
@@ -93,6 +106,8 @@ namespace Zalbevan.Tests
             // An unknown state falls back to the command's own name.
             Assert.True(plugin.TryGetActionDisplayNameProxy(new ActionString("$" + CombinedString.GetString(plugin.Name, name, "", "loud")), PluginImageSize.Width90, out displayName));
             Assert.Equal("Mute", displayName);
+            Assert.True(plugin.TryGetActionImageProxy(new ActionString("$" + CombinedString.GetString(plugin.Name, name, "", "on")), PluginImageSize.Width90, out _));
+            Assert.False(plugin.TryGetActionImageProxy(new ActionString("$" + CombinedString.GetString(plugin.Name, name, "", "off")), PluginImageSize.Width90, out _));
         }
 
         [Fact]
