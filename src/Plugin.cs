@@ -1378,13 +1378,15 @@ namespace Zalbevan {
             Localization = new PluginLocalizationEngine(Assembly);
 
             LoadConfiguration();
-            LoadConfiguration2();
 
-            // If neither configuration step set Modes, a single "main" mode is used. Later calls
-            // iterate Modes without a null check, so this must run before any action is added.
+            // If the configuration file did not set Modes, a single "main" mode is used. Later calls
+            // iterate Modes without a null check, so this must run before any action is added and
+            // before LoadConfiguration2 reads the mode names.
             if (Modes == null) {
                 Modes = new[] { new PluginMode(Name, "main", "Main", "", true, (string)null, (PluginMode[])null) };
             }
+
+            LoadConfiguration2();
 
             // The queues are created last with the drain methods as callbacks. Enqueueing is only
             // possible from here on.
