@@ -21,7 +21,8 @@ namespace Zalbevan.Tests
 
             // Not on Windows the loader asks the library for the macOS class.
             var nativeApi = NativeApiLoader.Load(null);
-            Assert.True(nativeApi == null || nativeApi.GetType().FullName == "Zalbevan2Mac.Native.NativeAppMac");
+            Assert.Equal("Zalbevan2Mac.Native.NativeAppMac", nativeApi.GetType().FullName);
+            ((IDisposable)nativeApi).Dispose();
 
             var windowsType = Assembly.LoadFile(filePath).GetType("Zalbevan.NativeApi");
             Assert.True(typeof(INativeApi).IsAssignableFrom(windowsType));
