@@ -25,7 +25,8 @@ namespace Zalbevan.Tests
             Tracer.EnableLogFile(false);
             Tracer.Warning("line after disabling");
 
-            var mainLog = File.ReadAllText(Directory.GetFiles(Tracer.GetLogFileDirectory(), "*.log").Single());
+            // A tool that another test starts meanwhile inherits the folder and writes its own log there.
+            var mainLog = Directory.GetFiles(Tracer.GetLogFileDirectory(), "*.log").Select(File.ReadAllText).Single(text => text.Contains("tracer line"));
             Assert.Contains("tracer line", mainLog);
             Assert.Contains("plugin line", mainLog);
             Assert.DoesNotContain("line after disabling", mainLog);

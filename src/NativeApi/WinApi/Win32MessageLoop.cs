@@ -69,7 +69,12 @@ namespace Zalbevan.WinApi
             }
 
             Win32NativeMethods.PostThreadMessage(this._threadId, Win32NativeMethods.WM_QUIT, IntPtr.Zero, IntPtr.Zero);
-            this._thread.Join(1000);
+            // A hook callback may stop its own loop (NativeBlock does on button release); that
+            // thread ends once the callback returns.
+            if (Thread.CurrentThread != this._thread)
+            {
+                this._thread.Join(1000);
+            }
             this._thread = null;
         }
     }
