@@ -28,8 +28,9 @@ namespace Zalbevan.Midi
             public IntPtr lpNext;
             public IntPtr reserved;
             public UInt32 dwOffset;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-            public IntPtr[] dwReserved;
+            // dwReserved[8], as fields: a null array would leave those bytes unset in the
+            // unmanaged header.
+            public IntPtr dwReserved0, dwReserved1, dwReserved2, dwReserved3, dwReserved4, dwReserved5, dwReserved6, dwReserved7;
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
