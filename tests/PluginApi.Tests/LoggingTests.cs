@@ -27,8 +27,7 @@ namespace Zalbevan.Tests
             Tracer.EnableLogFile(false);
             Tracer.Warning("line after disabling");
 
-            // A tool that another test starts meanwhile inherits the folder and writes its own log there.
-            var mainLog = Directory.GetFiles(Tracer.GetLogFileDirectory(), "*.log").Select(File.ReadAllText).Single(text => text.Contains("tracer line"));
+            var mainLog = File.ReadAllText(Directory.GetFiles(Tracer.GetLogFileDirectory(), "*.log").Single());
             Assert.Contains("tracer line", mainLog);
             Assert.Contains("plugin line", mainLog);
             Assert.DoesNotContain("line after disabling", mainLog);
