@@ -1,6 +1,7 @@
 namespace Zalbevan.Tests
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
@@ -72,7 +73,7 @@ namespace Zalbevan.Tests
 
         /// <summary>
         /// The host creates the folder and attaches the plugin and its callbacks through the
-        /// private Init.
+        /// private Init; generic actions such as Close go through the plugin to the host.
         /// </summary>
         private T OpenFolder<T>(Plugin plugin) where T : PluginDynamicFolder, new()
         {
@@ -83,7 +84,7 @@ namespace Zalbevan.Tests
                 new Action<String, String, DeviceControlType>((p, f, t) => this._calls.Add($"names {f} {t}")),
                 new Action<String, String, String>((p, a, x) => this._calls.Add($"image {a} {x}")),
                 new Action<String, String, String>((p, a, x) => this._calls.Add($"value {a} {x}")),
-                new Action<String, String, Int32>((a, x, d) => this._calls.Add($"generic {a} {x} {d}")),
+                new Action<String, String, Int32>(plugin.ExecuteGenericAction),
             });
             Assert.True(folder.Load());
             Assert.True(folder.Activate());
@@ -94,6 +95,8 @@ namespace Zalbevan.Tests
         public void HostOpensFolderRunsItsButtonsAndDialAndCloses()
         {
             var plugin = PluginHost.Load(new TestPlugin());
+            var requests = new BlockingCollection<ExecuteGenericActionRequestEventArgs>();
+            plugin.ExecuteGenericActionRequest += (s, e) => requests.Add(e);
             var folder = this.OpenFolder<PresetsFolder>(plugin);
 
             Assert.Equal(PluginDynamicFolderNavigation.ButtonArea, folder.GetNavigationArea(DeviceType.All));
@@ -104,10 +107,12 @@ namespace Zalbevan.Tests
             Assert.Equal("Preset warm", folder.GetCommandDisplayName(warm.ActionParameter, PluginImageSize.Width90));
 
             folder.RunCommand(warm.ActionParameter);
+            Assert.True(requests.TryTake(out var request, 5000));
+            Assert.Equal("@DynamicFolderGoUp", request.ActionName);
             var gain = new ActionString(folder.GetEncoderRotateActionNames(DeviceType.All).Single());
             folder.ApplyAdjustment(gain.ActionParameter, -2);
             Assert.Equal("-2", folder.GetAdjustmentValue(gain.ActionParameter));
-            Assert.Equal(new[] { $"image {folder.CommandName} warm", "generic @DynamicFolderGoUp  0", $"value {folder.AdjustmentName} gain" }, this._calls);
+            Assert.Equal(new[] { $"image {folder.CommandName} warm", $"value {folder.AdjustmentName} gain" }, this._calls);
 
             Assert.True(folder.Deactivate());
             Assert.True(folder.Unload());
