@@ -1,11 +1,12 @@
 namespace Zalbevan.Tests
 {
+    using System;
     using System.Linq;
     using Xunit;
 
     public class GenericActionTests
     {
-        private const string MacrosAndLinks = @"<configuration pluginName=""Test"">
+        private const String MacrosAndLinks = @"<configuration pluginName=""Test"">
   <modes><mode name=""main"" /></modes>
   <macro_commands>
     <macro name=""Greet"" groupName=""Texts""><actions><action name=""@TypeText"" parameter=""hi"" /><action name=""@Sleep"" parameter=""50"" /></actions></macro>

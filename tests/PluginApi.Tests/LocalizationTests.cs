@@ -1,5 +1,6 @@
 namespace Zalbevan.Tests
 {
+    using System;
     using System.IO;
     using System.Linq;
     using System.Xml.Linq;
@@ -15,7 +16,7 @@ namespace Zalbevan.Tests
 
             var filePath = XliffFileWriter.CreateXliffFilePath("xliff", plugin.Assembly, PluginImageSize.None);
             var units = XDocument.Load(filePath).Descendants().Where(e => e.Name.LocalName == "trans-unit")
-                .Select(e => (string)e.Attribute("id") + "=" + e.Elements().First().Value).ToList();
+                .Select(e => (String)e.Attribute("id") + "=" + e.Elements().First().Value).ToList();
             Assert.Contains(ActionString.ToString(plugin.Name, typeof(ChannelCommand).FullName, "left") + "=Left channel", units);
             Assert.Contains(typeof(PlaylistCommand).FullName + "=Play playlist", units);
             Assert.Contains(ActionString.ToString(plugin.Name, "@groups", "Channels") + "=Channels", units);
