@@ -55,6 +55,8 @@ namespace Zalbevan.Tests
             this.AddParameter("left", "Left channel", "Channels");
             this.AddParameter("right", "Right channel", "Channels");
         }
+
+        protected override LibraryImage GetCommandLibraryImage(String actionParameter) => new LibraryImage(actionParameter + ".png", "Test.zip");
     }
 
     public class ChannelAdjustment : PluginDynamicAdjustment
@@ -65,6 +67,8 @@ namespace Zalbevan.Tests
             this.AddParameter("left", "Left level", "Channels");
             this.AddParameter("right", "Right level", "Channels");
         }
+
+        protected override LibraryImage GetAdjustmentLibraryImage(String actionParameter) => new LibraryImage("level.png", "Test.zip");
     }
 
     public class DynamicFolderTests
@@ -128,6 +132,8 @@ namespace Zalbevan.Tests
             Assert.Equal(new[] { "left", "right" }, buttons.Select(a => a.ActionParameter).OrderBy(p => p));
             Assert.Equal("Left channel", folder.GetCommandDisplayName("left", PluginImageSize.Width90));
             Assert.Equal("Left level", folder.GetAdjustmentDisplayName("left", PluginImageSize.Width90));
+            Assert.Equal("right.png", folder.GetCommandLibraryImage("right").ImageName);
+            Assert.Equal("level.png", folder.GetAdjustmentLibraryImage("right").ImageName);
             Assert.Equal(2, folder.GetEncoderRotateActionNames(DeviceType.All).Count());
             // The adjustment has a reset, so pressing the dial resets each parameter.
             Assert.Equal(2, folder.GetEncoderPressActionNames(DeviceType.All).Count());
