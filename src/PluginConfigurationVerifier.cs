@@ -75,9 +75,9 @@ namespace Zalbevan
                         var subXml = reader.ReadOuterXml();
                         using (var subReader = XmlReader.Create(new StringReader(subXml)))
                         {
-                            // subReader starts before the outer mode element, so this first match
-                            // can be the mode itself.
-                            return subReader.ReadToFollowing("mode");
+                            // subReader starts before the outer mode element, so the first match
+                            // is the mode itself and the second one a nested mode.
+                            return subReader.ReadToFollowing("mode") && subReader.ReadToFollowing("mode");
                         }
                     }
                     var modeName = reader.GetAttribute("name");
