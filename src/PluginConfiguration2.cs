@@ -245,10 +245,11 @@ namespace Zalbevan
         /// </summary>
         public void SendModifiedEvent() => Modified?.BeginInvoke(this, new EventArgs());
 
-        public bool SaveLocal()
-        {
-            return true;
-        }
+        /// <summary>
+        /// Pages and strings added while LoadXml runs would each save here; those saves are
+        /// skipped, and the caller saves once after loading.
+        /// </summary>
+        public bool SaveLocal() => !_ignoreSaveLocal && SaveFile(_localFilePath);
 
         public bool SaveFile(string xmlFilePath)
         {
@@ -577,6 +578,7 @@ namespace Zalbevan
             LoadUserMacros(xml);
             LoadLinks(xml);
 
+            _ignoreSaveLocal = false;
             return true;
         }
 
@@ -1046,10 +1048,11 @@ namespace Zalbevan
         public const string ConfigurationFileNamePostfix = "Configuration.xml";
 
         /// <summary>
-        /// With an empty Name, the file name falls back to the postfix alone, for example
+        /// The path is set in the constructor, before any XML gives Name, so the plugin's name is
+        /// taken first. With neither, the file name falls back to the postfix alone, for example
         /// "Configuration.xml". Zalbevan 3.0 devices get "_30_" between the name and the postfix.
         /// </summary>
-        public string GetConfigurationFileName() => $"{Name}{(DeviceType.IsZalbevan30() ? "_30_" : "")}{ConfigurationFileNamePostfix}";
+        public string GetConfigurationFileName() => $"{Plugin?.Name ?? Name}{(DeviceType.IsZalbevan30() ? "_30_" : "")}{ConfigurationFileNamePostfix}";
 
         /// <summary>
         /// The directory is created when the path is set, so later saves need not create it.
