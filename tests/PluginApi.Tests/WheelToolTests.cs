@@ -211,6 +211,10 @@ namespace Zalbevan.Tests
             wheel.Tool.ProcessTouchEvent(Touch(DeviceTouchEventType.DoubleTap));
             Assert.Equal(new[] { Reset("AdjB") + "|0" }, wheel.Executed);
             Assert.Equal(2, wheel.Vibrations);
+            // A new list has no actions yet: a swipe finds nothing to select.
+            var empty = new Wheel(new WheelToolGenericList());
+            empty.Tool.ProcessTouchEvent(Touch(DeviceTouchEventType.VerticalSwipe, dy: -5));
+            Assert.Equal(0, empty.Vibrations);
         }
 
         [Fact]

@@ -16,12 +16,11 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             {
                 var adjustmentIndex = this.GetAdjustmentIndex();
                 // An upward swipe (negative DeltaY) moves to the next item. The index is clamped
-                // with no wrap. With no actions, Min yields -1, Max lifts it to 0, and the
-                // unchanged check no longer holds.
+                // with no wrap.
                 var newAdjustmentIndex = adjustmentIndex + (deviceTouchEvent.DeltaY < 0 ? 1 : -1);
-                newAdjustmentIndex = Math.Min(newAdjustmentIndex, this.Actions.Length - 1);
-                // Max is applied after Min, so an empty list gives 0 and not -1.
                 newAdjustmentIndex = Math.Max(newAdjustmentIndex, 0);
+                // Min is applied after Max, so an empty list gives -1, which is unchanged.
+                newAdjustmentIndex = Math.Min(newAdjustmentIndex, this.Actions.Length - 1);
                 if (newAdjustmentIndex != adjustmentIndex)
                 {
                     this.Adjustment = this.Actions[newAdjustmentIndex];
