@@ -225,7 +225,7 @@ namespace Zalbevan.Tests
             wheel.Tool.ProcessTouchEvent(Touch(DeviceTouchEventType.DoubleTap, 60));
             Thread.Sleep(400);
             wheel.Tool.ProcessTouchEvent(Touch(DeviceTouchEventType.Tap, 60));
-            Thread.Sleep(400);
+            Thread.Sleep(800);
             wheel.Tool.ProcessEncoderEvent(Turn(1));
             Assert.Equal(new[] { Reset("AdjA") + "|0", A("AdjB") + "|1" }, wheel.Executed);
         }
