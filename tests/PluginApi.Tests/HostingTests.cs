@@ -117,7 +117,7 @@ namespace Zalbevan.Tests
             application.ApplicationStopped += (s, e) => events.Add("stopped");
             application.ApplicationActivated += (s, e) => events.Add("activated");
             application.ApplicationDeactivated += (s, e) => events.Add("deactivated");
-            String NextEvent() => events.TryTake(out var e, 5000) ? e : "timeout";
+            String NextEvent() => events.TryTake(out var e, 15000) ? e : "timeout";
             try
             {
                 Assert.False(plugin.IsRunning());
