@@ -42,6 +42,18 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
+        public void DoubleActionFromTheConfigurationNamesItsCommands()
+        {
+            var plugin = PluginHost.Load(new ConfiguredPlugin());
+            var nudge = Assert.IsType<PluginDoubleAction>(plugin.GetAction("Nudge"));
+            Assert.False(nudge.IsCommand);
+            Assert.Equal(("Move", "up", "Move", "down"), (nudge.CommandUp, nudge.ParameterUp, nudge.CommandDown, nudge.ParameterDown));
+            // The shared command is also the reset, so the double gets a reset command.
+            var reset = Assert.IsType<PluginDoubleAction>(plugin.GetAction("ResetNudge"));
+            Assert.Equal(("Move", null), (reset.CommandReset, reset.ParameterReset));
+        }
+
+        [Fact]
         public void GenericParametersDoNotDependOnNameCase()
         {
             Assert.Equal(5, GenericActions.GetActionParameters("@mouseclickright").Length);
