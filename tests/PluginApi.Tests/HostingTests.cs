@@ -16,19 +16,11 @@ namespace Zalbevan.Tests
     /// </summary>
     public class HostingTests
     {
-        private static readonly Lazy<INativeApi> NativeApi = new Lazy<INativeApi>(() => NativeApiLoader.Load(null));
-
         private static readonly String AdjustmentName = typeof(TestAdjustment).FullName;
 
         private static TestPlugin Load(String bundleName = "none")
         {
-            var plugin = new TestPlugin();
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-            var application = new TestApplication(bundleName);
-            typeof(ClientApplication).GetMethod("InternalLoad", flags).Invoke(application, new Object[] { plugin, NativeApi.Value });
-            typeof(Plugin).GetMethod("InternalLoad", flags).Invoke(plugin, new Object[] { NativeApi.Value, application });
-            Assert.True(plugin.TryLoad());
-            return plugin;
+            return PluginHost.Load(new TestPlugin(), new TestApplication(bundleName));
         }
 
         private static ActionString Action<T>(String parameter = null) => new ActionString("Test", typeof(T).FullName, parameter);
@@ -129,7 +121,7 @@ namespace Zalbevan.Tests
                 application.Activate();
                 Assert.Equal("activated", NextEvent());
                 Assert.True(plugin.IsActive());
-                NativeApi.Value.GetNativeMethods().ActivateProcess(Process.GetCurrentProcess().Id);
+                PluginHost.NativeApi.Value.GetNativeMethods().ActivateProcess(Process.GetCurrentProcess().Id);
                 Assert.Equal("deactivated", NextEvent());
                 Assert.False(plugin.IsActive());
 

@@ -7,42 +7,6 @@ namespace Zalbevan.Tests
 
     public class KeyboardTests
     {
-        /// <summary>
-        /// Records what KeyboardApi asks of the native layer.
-        /// </summary>
-        private class RecordingNativeMethods : INativeMethods
-        {
-            public List<String> Calls { get; } = new List<String>();
-
-            public Boolean SendKeyboardShortcut(Char c, ModifierKey modifierKeys, Int32 keyboardLayoutId = -1) => this.Record($"{c} {(Int32)modifierKeys}");
-            public Boolean SendKeyboardShortcut(VirtualKeyCode virtualKeyCode, ModifierKey modifierKeys, Int32 keyboardLayoutId = -1) => this.Record($"{virtualKeyCode} {(Int32)modifierKeys}");
-            public Boolean TryChangeKeyboardLayout(Int32 keyboardLayoutId, out Int32 previousKeyboardLayoutId)
-            {
-                previousKeyboardLayoutId = 1033;
-                return this.Record($"layout {keyboardLayoutId}");
-            }
-            public void ChangeNativeKeyboardLayout(Int32 keyboardLayoutId) => this.Record($"restore {keyboardLayoutId}");
-            public Int32 GetProcessId(String processName) => -1;
-            public String GetActiveProcessName() => null;
-            public String[] GetRunningProcessNames() => Array.Empty<String>();
-            public void ActivateProcess(Int32 processId) { }
-            public Boolean ExitProcess(Int32 processId, Int32 timeoutInMilliseconds) => true;
-            public Int32[] GetProcessPorts(Int32 processId) => Array.Empty<Int32>();
-            public void MouseClick(MouseButton button) { }
-            public void MouseDoubleClick(MouseButton button) { }
-            public void MouseMove(Int32 deltaX, Int32 deltaY) { }
-            public void MouseWheelMove(Int32 clicks) { }
-
-            private Boolean Record(String call)
-            {
-                lock (this.Calls)
-                {
-                    this.Calls.Add(call);
-                }
-                return true;
-            }
-        }
-
         [Fact]
         public void ShortcutStringsBecomeKeysWithModifiers()
         {

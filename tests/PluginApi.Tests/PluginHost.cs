@@ -1,42 +1,30 @@
 namespace Zalbevan.Tests
 {
+    using System;
     using System.Reflection;
 
     /// <summary>
-    /// Does the device service's part: hands the plugin a native layer through its private
-    /// InternalLoad, then loads it.
+    /// Does the device service's part: loads the native layer through NativeApiLoader, hands it and
+    /// the client application to the plugin through their private InternalLoad, then loads it.
     /// </summary>
     internal static class PluginHost
     {
-        public static T Load<T>(T plugin) where T : Plugin
+        private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+
+        public static readonly Lazy<INativeApi> NativeApi = new Lazy<INativeApi>(() => NativeApiLoader.Load(null));
+
+        public static T Load<T>(T plugin, ClientApplication application = null) where T : Plugin
         {
-            typeof(Plugin).GetMethod("InternalLoad", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(plugin, new object[] { new NoNativeApi(), null });
-            plugin.TryLoad();
+            if (application != null)
+            {
+                typeof(ClientApplication).GetMethod("InternalLoad", Private).Invoke(application, new Object[] { plugin, NativeApi.Value });
+            }
+            typeof(Plugin).GetMethod("InternalLoad", Private).Invoke(plugin, new Object[] { NativeApi.Value, application });
+            Xunit.Assert.True(plugin.TryLoad());
             return plugin;
         }
 
-        public static object Call(object target, string method, params object[] args)
+        public static Object Call(Object target, String method, params Object[] args)
             => target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-
-        /// <summary>
-        /// A native layer with no parts: the action editor and configuration jobs touch none.
-        /// </summary>
-        private class NoNativeApi : INativeApi
-        {
-            public IZalbevanMidiDevices GetZalbevanMidiDevices() => null;
-            public Midi.IMidiDevice GetMidiDevice() => null;
-            public INativeMethods GetNativeMethods() => null;
-            public INativeKeyboard GetNativeKeyboard() => null;
-            public INativeUsbEvents GetNativeUsbEvents() => null;
-            public INativeSystemEvents GetNativeSystemEvents() => null;
-            public INativeGui GetNativeGui() => null;
-            public INativeProcessEvents GetNativeProcessEvents() => null;
-            public INativeBluetooth GetNativeBluetooth() => null;
-            public INativeOverlay GetNativeOverlay() => null;
-            public INativeSoundPlayer CreateNativeSoundPlayer() => null;
-            public INativeService GetNativeService() => null;
-            public INativeBlock GetNativeBlock() => null;
-        }
     }
 }

@@ -29,7 +29,7 @@ namespace Zalbevan.Tests
         private sealed class Wheel
         {
             public readonly WheelTool Tool;
-            public readonly FakeNativeMethods Native = new FakeNativeMethods();
+            public readonly RecordingNativeMethods Native = new RecordingNativeMethods();
             public readonly List<String> Executed = new List<String>();
             public readonly List<String> ImagesAsked = new List<String>();
             public readonly List<String> NamesAsked = new List<String>();
@@ -250,30 +250,6 @@ namespace Zalbevan.Tests
             Assert.True(wheel.DrawSignal.Wait(3000));
             wheel.Tool.ProcessTouchEvent(Touch(DeviceTouchEventType.Tap));
             Assert.Equal(new[] { A("Cmd2") + "|0" }, wheel.Executed);
-        }
-
-        private sealed class FakeNativeMethods : INativeMethods
-        {
-            public readonly List<String> Calls = new List<String>();
-
-            public void MouseClick(MouseButton button) => this.Calls.Add("Click " + button);
-
-            public void MouseDoubleClick(MouseButton button) => this.Calls.Add("DoubleClick " + button);
-
-            public void MouseMove(Int32 deltaX, Int32 deltaY) => this.Calls.Add($"Move {deltaX} {deltaY}");
-
-            public void MouseWheelMove(Int32 clicks) => this.Calls.Add("Wheel " + clicks);
-
-            public Int32 GetProcessId(String processName) => throw new NotSupportedException();
-            public String GetActiveProcessName() => throw new NotSupportedException();
-            public String[] GetRunningProcessNames() => throw new NotSupportedException();
-            public void ActivateProcess(Int32 processId) => throw new NotSupportedException();
-            public Boolean ExitProcess(Int32 processId, Int32 timeoutInMilliseconds) => throw new NotSupportedException();
-            public Int32[] GetProcessPorts(Int32 processId) => throw new NotSupportedException();
-            public Boolean SendKeyboardShortcut(Char c, ModifierKey modifierKeys, Int32 keyboardLayoutId = -1) => throw new NotSupportedException();
-            public Boolean SendKeyboardShortcut(VirtualKeyCode virtualKeyCode, ModifierKey modifierKeys, Int32 keyboardLayoutId = -1) => throw new NotSupportedException();
-            public Boolean TryChangeKeyboardLayout(Int32 keyboardLayoutId, out Int32 previousKeyboardLayoutId) => throw new NotSupportedException();
-            public void ChangeNativeKeyboardLayout(Int32 keyboardLayoutId) => throw new NotSupportedException();
         }
 
         private sealed class FakeNativeApi : INativeApi
