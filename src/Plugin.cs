@@ -395,7 +395,10 @@ namespace Zalbevan {
                 var reader = new PluginConfigurationReader();
                 reader.Read(Name, configurationXml);
 
-                Info = new PluginInfo(reader.PluginInfo);
+                // The plugin element is optional in the file; without it Info stays as built above.
+                if (reader.PluginInfo != null) {
+                    Info = new PluginInfo(reader.PluginInfo);
+                }
                 Modes = reader.PluginModes;
                 // The configuration file must declare at least one mode. The first mode and its
                 // first submode, if it has any, become current.
