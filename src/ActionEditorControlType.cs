@@ -5,7 +5,6 @@ namespace Zalbevan
         Hidden,
         Label,
         Separator,
-        Textbox,
         KeyboardKey,
         NumericUpDown,
         Slider,

@@ -3,7 +3,6 @@ namespace Zalbevan
     public enum ClientApplicationStatus
     {
         Unknown = 0,
-        NotInstalled,
         Installed,
     }
 }

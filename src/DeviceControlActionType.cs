@@ -2,7 +2,6 @@ namespace Zalbevan
 {
     public enum DeviceControlActionType
     {
-        None = 0,
         Command,
         Adjustment,
     }

@@ -2,7 +2,6 @@ namespace Zalbevan
 {
     public enum DeviceControlType
     {
-        None = 0,
         Button,
         Encoder,
     }

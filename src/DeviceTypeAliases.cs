@@ -6,6 +6,5 @@ namespace Zalbevan
     /// </summary>
     public enum DeviceTypeAliases
     {
-        Unknown = DeviceType.None,
     }
 }

@@ -10,6 +10,5 @@ namespace Zalbevan
         CTRL = ModifierKey.ControlOrCommand,
         ALT = ModifierKey.Alt,
         WIN = ModifierKey.Windows,
-        CMD = ModifierKey.Windows,
     }
 }

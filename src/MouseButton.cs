@@ -4,6 +4,5 @@ namespace Zalbevan
     {
         Left,
         Right,
-        Middle,
     }
 }

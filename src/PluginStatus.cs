@@ -3,7 +3,6 @@ namespace Zalbevan
     public enum PluginStatus
     {
         Normal = 0,
-        Warning,
         Error,
     }
 }

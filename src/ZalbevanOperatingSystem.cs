@@ -5,7 +5,6 @@ namespace Zalbevan
     [Flags]
     public enum ZalbevanOperatingSystem
     {
-        None = 0,
         Win = 1,
         Mac = 2,
         All = 0xFF,
