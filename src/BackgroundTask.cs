@@ -21,7 +21,6 @@ namespace Zalbevan
             this._action = action ?? throw new ArgumentNullException(nameof(action));
             this._ownerName = ownerName;
 
-            // The chained constructor already hooks the delay timer.
             this._delayTimer.AutoReset = false;
         }
 

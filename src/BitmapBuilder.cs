@@ -2,6 +2,8 @@ namespace Zalbevan
 {
     using System;
     using System.Collections.Generic;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
     using System.Text;
 
     using SkiaSharp;
@@ -245,9 +247,11 @@ namespace Zalbevan
         /// <param name="resourceName">The resource name of the image. The resource must be added to the adjustment project.</param>
         /// <param name="x">The x coordinate on the canvas.</param>
         /// <param name="y">The y coordinate on the canvas.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DrawEmbeddedImage(String resourceName, Int32 x = Int32.MinValue, Int32 y = Int32.MinValue)
         {
-            var bytes = EmbeddedResources.ReadBinaryFile(resourceName);
+            // Read from the plugin's assembly, not from this one.
+            var bytes = Assembly.GetCallingAssembly().ReadBinaryFile(resourceName);
 
             this.DrawImage(bytes, x, y);
         }

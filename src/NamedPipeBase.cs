@@ -19,6 +19,7 @@ namespace Zalbevan
         private Action<Stream> _streamCallback;
         private Func<String, String> _stringCallback;
         private readonly EventWaitHandle _shutdownEvent = new ManualResetEvent(false);
+        private volatile NamedPipeServerStream _listeningStream;
 
         /// <summary>
         /// Milliseconds to wait for the peer pipe to accept a connection before Send fails.
@@ -76,6 +77,7 @@ namespace Zalbevan
                 {
                     // Serve connection
                     var stream = new NamedPipeServerStream(_thisPipeName, PipeDirection.InOut, 10, Helpers.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.WriteThrough | PipeOptions.Asynchronous, 4096, 4096, security);
+                    _listeningStream = stream;
                     try
                     {
                         var iar = stream.BeginWaitForConnection(this.HandleConnection, stream);
@@ -146,6 +148,10 @@ namespace Zalbevan
                 // Disconnects the instance after one request and reply; each connection carries a
                 // single exchange.
                 stream.Disconnect();
+                // Under Mono all instances share one listening socket, which the last instance
+                // closes when disposed, so the next instance must listen first.
+                SpinWait.SpinUntil(() => _listeningStream != stream, this.SendTimeout);
+                stream.Dispose();
             }
             catch (Exception ex)
             {

@@ -134,8 +134,8 @@ namespace Zalbevan
                             continue;
                         }
 
-                        // Each loaded entry goes through SetString, so loading also saves once per
-                        // entry.
+                        // Each loaded entry goes through SetString, whose save is skipped while
+                        // the configuration loads.
                         this.SetString(actionName, actionParameter, imageSize, text);
                     }
                 }

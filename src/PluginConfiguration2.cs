@@ -506,81 +506,87 @@ namespace Zalbevan
             // empty rather than holding the previous contents.
             _ignoreSaveLocal = true;
 
-            Clear();
-            PluginInfo.Load(xml);
-
-            // Fallback for files whose plugin info lacks a name. The 'pluginName' attribute on the
-            // root 'configuration' element is used instead, and only when it is non-empty.
-            if (string.IsNullOrEmpty(PluginInfo.Name))
+            try
             {
-                Tracer.Trace($"No plugin name, reading 'configuration' tag");
+                Clear();
+                PluginInfo.Load(xml);
 
-                using (var textReader = new StringReader(xml))
-                using (var xmlReader = XmlReader.Create(textReader))
+                // Fallback for files whose plugin info lacks a name. The 'pluginName' attribute on the
+                // root 'configuration' element is used instead, and only when it is non-empty.
+                if (string.IsNullOrEmpty(PluginInfo.Name))
                 {
-                    if (!xmlReader.ReadToFollowing("configuration"))
+                    Tracer.Trace($"No plugin name, reading 'configuration' tag");
+
+                    using (var textReader = new StringReader(xml))
+                    using (var xmlReader = XmlReader.Create(textReader))
                     {
-                        Tracer.Warning("'configuration' tag not found");
-                    }
-                    else
-                    {
-                        var name = xmlReader.GetAttribute("pluginName");
-                        if (string.IsNullOrEmpty(name))
+                        if (!xmlReader.ReadToFollowing("configuration"))
                         {
-                            Tracer.Warning("'configuration/pluginName' attribute not found");
+                            Tracer.Warning("'configuration' tag not found");
                         }
                         else
                         {
-                            Tracer.Trace($"Plugin name is '{name}'");
-                            PluginInfo.Name = name;
+                            var name = xmlReader.GetAttribute("pluginName");
+                            if (string.IsNullOrEmpty(name))
+                            {
+                                Tracer.Warning("'configuration/pluginName' attribute not found");
+                            }
+                            else
+                            {
+                                Tracer.Trace($"Plugin name is '{name}'");
+                                PluginInfo.Name = name;
+                            }
                         }
                     }
                 }
+
+                Options.Load(xml, "options");
+
+                // This runs after the name fallback so that files carrying only 'pluginName' can still
+                // be verified. With no attached plugin, any name is accepted.
+                if (!VerifyPluginName(xml))
+                {
+                    return false;
+                }
+
+                RoundPage.Load(xml);
+                SquarePage.Load(xml);
+
+                // Mode names come from the live plugin when one is attached; without a plugin they are
+                // read from the XML itself, and ReadModeNames throws if the file has no 'modes'
+                // element. LoadFile catches that and returns false, but a direct LoadXml caller gets
+                // the exception.
+                var modeNames = Plugin?.GetPluginModeNames() ?? ReadModeNames(xml);
+
+                foreach (var modeName in modeNames)
+                {
+                    // Each layout is added before it reads the XML, so the layout can already be found
+                    // through PluginLayouts while it loads.
+                    var pluginLayout = new PluginLayout2(this, Name, modeName);
+                    PluginLayouts.Add(pluginLayout);
+                    pluginLayout.Read(xml);
+                }
+
+                ActionImages.Load(xml);
+                ActionStrings.Load(xml);
+
+                LoadMacroCommands(xml);
+                LoadMacroAdjustments(xml);
+                LoadUserMacroCommands(xml);
+                LoadUserMacroAdjustments(xml);
+                // The 'macros' and 'user_macros' sections are read after the newer split sections and
+                // add to the same collections. A file holding both forms therefore ends up with macros
+                // from both, and the older sections are never cleared first.
+                LoadMacros(xml);
+                LoadUserMacros(xml);
+                LoadLinks(xml);
+
+                return true;
             }
-
-            Options.Load(xml, "options");
-
-            // This runs after the name fallback so that files carrying only 'pluginName' can still
-            // be verified. With no attached plugin, any name is accepted.
-            if (!VerifyPluginName(xml))
+            finally
             {
-                return false;
+                _ignoreSaveLocal = false;
             }
-
-            RoundPage.Load(xml);
-            SquarePage.Load(xml);
-
-            // Mode names come from the live plugin when one is attached; without a plugin they are
-            // read from the XML itself, and ReadModeNames throws if the file has no 'modes'
-            // element. LoadFile catches that and returns false, but a direct LoadXml caller gets
-            // the exception.
-            var modeNames = Plugin?.GetPluginModeNames() ?? ReadModeNames(xml);
-
-            foreach (var modeName in modeNames)
-            {
-                // Each layout is added before it reads the XML, so the layout can already be found
-                // through PluginLayouts while it loads.
-                var pluginLayout = new PluginLayout2(this, Name, modeName);
-                PluginLayouts.Add(pluginLayout);
-                pluginLayout.Read(xml);
-            }
-
-            ActionImages.Load(xml);
-            ActionStrings.Load(xml);
-
-            LoadMacroCommands(xml);
-            LoadMacroAdjustments(xml);
-            LoadUserMacroCommands(xml);
-            LoadUserMacroAdjustments(xml);
-            // The 'macros' and 'user_macros' sections are read after the newer split sections and
-            // add to the same collections. A file holding both forms therefore ends up with macros
-            // from both, and the older sections are never cleared first.
-            LoadMacros(xml);
-            LoadUserMacros(xml);
-            LoadLinks(xml);
-
-            _ignoreSaveLocal = false;
-            return true;
         }
 
         private string[] ReadModeNames(string xml)

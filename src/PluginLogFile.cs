@@ -154,9 +154,6 @@ namespace Zalbevan
             return true;
         }
 
-        // A blank line sets entries apart.
-        private Boolean WriteLine() => IoHelpers.AppendTextFile(_logFilePath, "\r\n");
-
         [Obsolete("This method is obsolete and will be removed in a future version")]
         public Boolean WriteOpenLine()
         {

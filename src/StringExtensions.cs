@@ -407,10 +407,12 @@ namespace Zalbevan
 
             return true;
         }
+
         /// <summary>
         /// Member names match ignoring case; an empty or unknown text gives defaultValue.
         /// </summary>
         public static T GetEnumValue<T>(this String text, T defaultValue) where T : struct => TryGetEnumValue(text, out T value) ? value : defaultValue;
+
         public static Boolean TryGetEnumValue<T>(this String text, out T value) where T : struct
         {
             value = default;

@@ -35,9 +35,8 @@ namespace Zalbevan.SimpleWebSocket
                 {
                     writer.Write(SimpleWebSocketMessage.MessageHeaderSignature);
                     writer.Write(messageId);
-                    // Called on the possibly null payload, so an empty message relies on
-                    // GetKnuthHash handling null.
-                    var hash = payload.GetKnuthHash();
+                    // A null payload is hashed as an empty array, as TryUnpack hashes it.
+                    var hash = (payload ?? Array.Empty<Byte>()).GetKnuthHash();
                     writer.Write(hash);
                     writer.Write(length);
                     if (length > 0)
@@ -112,7 +111,7 @@ namespace Zalbevan.SimpleWebSocket
                         return false;
                     }
                     // The hash is checked last, over exactly the payload bytes; an empty payload
-                    // is hashed as an empty array, while Pack hashed null.
+                    // is hashed as an empty array, as Pack hashes it.
                     if (hash != payload.GetKnuthHash())
                     {
                         Tracer.Error($"SWSM: Wrong hash");

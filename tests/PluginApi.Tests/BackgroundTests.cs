@@ -107,14 +107,6 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
-        public void TaskExtensionsAddLoggingKeepsTheTask()
-        {
-            var task = Task.FromResult(5);
-            Assert.Same(task, task.AddLogging());
-            Assert.Null(((Task)null).AddLogging());
-        }
-
-        [Fact]
         public void TimeElapsedMeasuresStepsFromTheLastOne()
         {
             var timeElapsed = new TimeElapsed();

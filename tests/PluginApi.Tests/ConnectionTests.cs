@@ -21,6 +21,12 @@ namespace Zalbevan.Tests
             protected override void ProcessEvent(String message) => this.SendEvent("event " + message);
         }
 
+        // Binary, and answers every request with the default null reply.
+        private class QuietServer : SimpleWebSocketServer
+        {
+            public override Boolean Start() => this.StartServer(0, "/quiet", null);
+        }
+
         [Fact]
         public void WebSocketClientAndServerExchangeRequestResponseAndEvent()
         {
@@ -44,6 +50,19 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
+        public void WebSocketServerSendsAnEmptyReplyForANullOne()
+        {
+            using (var server = new QuietServer())
+            using (var client = new SimpleWebSocketClient())
+            {
+                Assert.True(server.Start());
+                Assert.True(client.Connect($"ws://127.0.0.1:{server.Port}/quiet"));
+                Assert.True(client.SendAndReceive(new Byte[] { 1 }, out var response));
+                Assert.Empty(response);
+            }
+        }
+
+        [Fact]
         public void NamedPipeServerAndClientExchangeRequestAndResponse()
         {
             var name = "PluginApiTests" + Guid.NewGuid().ToString("N");
@@ -53,8 +72,13 @@ namespace Zalbevan.Tests
                 server.Start(request => "reply to " + request);
                 client.Start(request => "client got " + request);
 
-                Assert.True(client.SendAndReceive("question", out var response));
-                Assert.Equal("reply to question", response);
+                // More requests than the server has pipe instances.
+                String response = null;
+                for (var i = 0; i < 12; i++)
+                {
+                    Assert.True(client.SendAndReceive("question " + i, out response));
+                    Assert.Equal("reply to question " + i, response);
+                }
                 Assert.True(server.SendAndReceive("notice", out response));
                 Assert.Equal("client got notice", response);
             }

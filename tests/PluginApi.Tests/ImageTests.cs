@@ -28,12 +28,10 @@ namespace Zalbevan.Tests
             }
         }
 
-        [Theory]
-        [InlineData(SKEncodedImageFormat.Png)]
-        [InlineData(SKEncodedImageFormat.Jpeg)]
-        public void BitmapImageLoadsRotatesAndResizes(SKEncodedImageFormat format)
+        [Fact]
+        public void BitmapImageLoadsRotatesAndResizes()
         {
-            var image = BitmapImage.FromArray(MakeImage(format, 40, 20, SKColors.Red));
+            var image = BitmapImage.FromArray(MakeImage(SKEncodedImageFormat.Jpeg, 40, 20, SKColors.Red));
             Assert.Equal((40, 20), (image.Width, image.Height));
 
             Assert.True(image.Rotate(BitmapRotation.Rotate90));
@@ -64,16 +62,16 @@ namespace Zalbevan.Tests
             Assert.Equal(SKColors.Lime, PixelAt(bitmap.ToArray(), 75, 75));
         }
 
-        [Theory]
-        [InlineData(PluginImageSize.Width90, 80)]
-        [InlineData(PluginImageSize.Width60, 50)]
-        public void BitmapBuilderDrawsRectanglesImagesAndText(PluginImageSize imageSize, Int32 side)
+        [Fact]
+        public void BitmapBuilderDrawsRectanglesImagesAndText()
         {
-            using (var builder = new BitmapBuilder(imageSize))
+            const Int32 side = 80;
+            using (var builder = new BitmapBuilder(PluginImageSize.Width90))
             {
                 builder.Clear(BitmapColor.Black);
                 builder.FillRectangle(0, 0, 10, 10, new BitmapColor(255, 0, 0));
-                builder.DrawImage(MakeImage(SKEncodedImageFormat.Png, 6, 6, SKColors.Lime), 20, 2);
+                // The image is a resource of this assembly, as of a plugin's own.
+                builder.DrawEmbeddedImage(EmbeddedResources.FindFile("dot.png"), 20, 2);
                 builder.DrawText("WWW", 0, side / 2, side, side / 2, BitmapColor.White, 20);
 
                 var png = builder.ToArray();

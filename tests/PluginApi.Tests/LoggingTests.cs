@@ -23,7 +23,11 @@ namespace Zalbevan.Tests
             Tracer.Warning("tracer line");
             // Plugins made by other tests may have fixed the plugin log folder already.
             typeof(PluginLogFile).GetField("_logDirectoryPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            new PluginLogFile("DemoPlugin.dll").Info("plugin line");
+            var pluginLogFile = new PluginLogFile("DemoPlugin.dll");
+            pluginLogFile.Info("plugin line");
+#pragma warning disable CS0618 // Obsolete, but still offered to plugins.
+            pluginLogFile.WriteOpenLine();
+#pragma warning restore CS0618
             Tracer.EnableLogFile(false);
             Tracer.Warning("line after disabling");
 
@@ -31,7 +35,9 @@ namespace Zalbevan.Tests
             Assert.Contains("tracer line", mainLog);
             Assert.Contains("plugin line", mainLog);
             Assert.DoesNotContain("line after disabling", mainLog);
-            Assert.Contains("plugin line", File.ReadAllText(Path.Combine(Tracer.GetLogFileDirectory(), "plugin_logs", "Demo.log")));
+            var pluginLog = File.ReadAllText(Path.Combine(Tracer.GetLogFileDirectory(), "plugin_logs", "Demo.log"));
+            Assert.Contains("plugin line", pluginLog);
+            Assert.Contains("| ------", pluginLog);
         }
     }
 }

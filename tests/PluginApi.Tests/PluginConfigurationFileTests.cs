@@ -75,6 +75,15 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
+        public void FileOfAnotherPluginIsRefusedAndSavingGoesOn()
+        {
+            var plugin = PluginHost.Load(new ConfiguredPlugin());
+            Assert.False(plugin.Configuration2.LoadXml("<configuration><plugin_info name='Other' /></configuration>"));
+            Assert.True(plugin.Configuration2.SaveLocal());
+            plugin.ResetConfiguration2(DeviceType.Zalbevan20);
+        }
+
+        [Fact]
         public void SavedLayoutWinsOverTheDefaultUntilReset()
         {
             ActionString Slot(ConfiguredPlugin plugin, DeviceType deviceType) => plugin.GetConfiguration2(deviceType).GetLayout("cut").TouchPages[0].Commands[1];
