@@ -5,6 +5,11 @@ namespace Zalbevan
     /// </summary>
     public interface INativeApi
     {
+        /// <summary>
+        /// Starts the process events; the host calls it once it has loaded the layer.
+        /// </summary>
+        void Start();
+        void Stop();
         IZalbevanMidiDevices GetZalbevanMidiDevices();
         Midi.IMidiDevice GetMidiDevice();
         INativeMethods GetNativeMethods();

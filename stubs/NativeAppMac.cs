@@ -1,7 +1,9 @@
 // Stand-in for the non-Windows native layer (Zalbevan2Mac.Native.NativeAppMac in NativeApi.dll),
 // which is not part of this code base. NativeApiLoader creates it by name on non-Windows systems.
-// Processes come from System.Diagnostics.Process; keyboard and mouse calls are traced and answered
-// as the real layer answers; process start and exit events come from polling the process list.
+// Processes come from System.Diagnostics.Process, and their listening TCP ports from /proc (the
+// socket inodes of /proc/PID/fd in the LISTEN rows of /proc/net/tcp and tcp6); keyboard and mouse
+// calls are traced and answered as the real layer answers; process start and exit events come from
+// polling the process list between Start and Stop.
 // The other parts of INativeApi are absent here and come back as null.
 namespace Zalbevan2Mac.Native
 {
@@ -11,6 +13,8 @@ namespace Zalbevan2Mac.Native
     using System.Globalization;
     using System.IO;
     using System.Linq;
+    using System.Runtime.InteropServices;
+    using System.Text;
     using System.Threading;
     using Zalbevan;
     using Zalbevan.Midi;
@@ -25,6 +29,7 @@ namespace Zalbevan2Mac.Native
         private Dictionary<Int32, String> _processes;
         private Int32 _activeProcessId = Process.GetCurrentProcess().Id;
         private Int32 _keyboardLayoutId = CultureInfo.CurrentCulture.KeyboardLayoutId;
+        private Boolean _isStarted;
 
         public event EventHandler<NativeProcessEventArgs> ProcessStarted;
 
@@ -36,7 +41,25 @@ namespace Zalbevan2Mac.Native
         {
             this._nativeGui = nativeGui;
             this._processes = GetProcesses();
-            this._pollTimer = new Timer(_ => this.Poll(), null, PollIntervalMilliseconds, Timeout.Infinite);
+            this._pollTimer = new Timer(_ => this.Poll(), null, Timeout.Infinite, Timeout.Infinite);
+        }
+
+        public void Start()
+        {
+            lock (this._lockObject)
+            {
+                this._isStarted = true;
+                this._pollTimer.Change(PollIntervalMilliseconds, Timeout.Infinite);
+            }
+        }
+
+        public void Stop()
+        {
+            lock (this._lockObject)
+            {
+                this._isStarted = false;
+                this._pollTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            }
         }
 
         public IZalbevanMidiDevices GetZalbevanMidiDevices() => null;
@@ -122,7 +145,28 @@ namespace Zalbevan2Mac.Native
             }
         }
 
-        public Int32[] GetProcessPorts(Int32 processId) => Array.Empty<Int32>();
+        /// <summary>
+        /// The TCP ports the process listens on: the rows of /proc/net/tcp and tcp6 in state 0A
+        /// (LISTEN) whose inode is one of the process's sockets; the local port is the hex after
+        /// the colon of the local address. An unknown process has none.
+        /// </summary>
+        public Int32[] GetProcessPorts(Int32 processId)
+        {
+            try
+            {
+                var inodes = new HashSet<String>(Directory.GetFiles($"/proc/{processId}/fd").Select(ReadLink)
+                    .Where(l => l.StartsWith("socket:[")).Select(l => l.Substring(8, l.Length - 9)));
+                return new[] { "/proc/net/tcp", "/proc/net/tcp6" }.Where(File.Exists).SelectMany(File.ReadLines)
+                    .Select(l => l.Split((Char[])null, StringSplitOptions.RemoveEmptyEntries))
+                    .Where(c => c[3] == "0A" && inodes.Contains(c[9]))
+                    .Select(c => Convert.ToInt32(c[1].Substring(c[1].IndexOf(':') + 1), 16))
+                    .Distinct().ToArray();
+            }
+            catch (Exception)
+            {
+                return Array.Empty<Int32>();
+            }
+        }
 
         public Boolean SendKeyboardShortcut(Char c, ModifierKey modifierKeys, Int32 keyboardLayoutId = -1)
         {
@@ -140,7 +184,7 @@ namespace Zalbevan2Mac.Native
         {
             previousKeyboardLayoutId = Interlocked.Exchange(ref this._keyboardLayoutId, keyboardLayoutId);
             Tracer.Trace($"NativeAppMac: keyboard layout {previousKeyboardLayoutId} -> {keyboardLayoutId}");
-            return true;
+            return previousKeyboardLayoutId != keyboardLayoutId;
         }
 
         public void ChangeNativeKeyboardLayout(Int32 keyboardLayoutId)
@@ -155,6 +199,19 @@ namespace Zalbevan2Mac.Native
         public void MouseWheelMove(Int32 clicks) => Tracer.Trace($"NativeAppMac: mouse wheel {clicks}");
 
         public void Dispose() => this._pollTimer.Dispose();
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern IntPtr readlink(String path, Byte[] buffer, IntPtr size);
+
+        /// <summary>
+        /// .NET Framework cannot read a link's target; an fd closed meanwhile reads as empty.
+        /// </summary>
+        private static String ReadLink(String path)
+        {
+            var buffer = new Byte[256];
+            var length = readlink(path, buffer, (IntPtr)buffer.Length).ToInt32();
+            return length > 0 ? Encoding.UTF8.GetString(buffer, 0, length) : String.Empty;
+        }
 
         private static Dictionary<Int32, String> GetProcesses()
         {
@@ -196,8 +253,10 @@ namespace Zalbevan2Mac.Native
 
         /// <summary>
         /// Compares the process list with the one before and raises an event for each change;
-        /// the list is swapped before, so handlers see the new state. The timer is armed again
-        /// only after a poll, so polls never overlap.
+        /// the list is swapped before, so handlers see the new state. A process whose name changed
+        /// under the same id has exec'd another program (open's nohup does): the old one exits and
+        /// the new one starts. The timer is armed again only after a poll, so polls never overlap,
+        /// and not after Stop.
         /// </summary>
         private void Poll()
         {
@@ -211,12 +270,12 @@ namespace Zalbevan2Mac.Native
                     this._processes = current;
                 }
 
-                foreach (var pair in previous.Where(p => !current.ContainsKey(p.Key)))
+                foreach (var pair in previous.Where(p => !current.TryGetValue(p.Key, out var name) || name != p.Value))
                 {
                     this.ProcessExited?.Invoke(this, new NativeProcessEventArgs(pair.Key, 0, null, pair.Value));
                 }
 
-                foreach (var pair in current.Where(p => !previous.ContainsKey(p.Key)))
+                foreach (var pair in current.Where(p => !previous.TryGetValue(p.Key, out var name) || name != p.Value))
                 {
                     this.ProcessStarted?.Invoke(this, new NativeProcessEventArgs(pair.Key, 0, null, pair.Value));
                 }
@@ -229,7 +288,13 @@ namespace Zalbevan2Mac.Native
             {
                 try
                 {
-                    this._pollTimer.Change(PollIntervalMilliseconds, Timeout.Infinite);
+                    lock (this._lockObject)
+                    {
+                        if (this._isStarted)
+                        {
+                            this._pollTimer.Change(PollIntervalMilliseconds, Timeout.Infinite);
+                        }
+                    }
                 }
                 catch (ObjectDisposedException)
                 {

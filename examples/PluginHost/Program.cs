@@ -6,15 +6,16 @@ namespace Zalbevan.Examples
     using System.Threading;
 
     /// <summary>
-    /// Does the host's part for one plugin: loads the native layer, loads the plugin the way the
-    /// device service does, drives a command and an adjustment through their queues, reads a
-    /// display name, an adjustment value and an image, and unloads.
+    /// Does the host's part for one plugin: loads and starts the native layer, loads the plugin the
+    /// way the device service does, drives a command and an adjustment through their queues, reads
+    /// a display name, an adjustment value and an image, and unloads.
     /// </summary>
     public static class Program
     {
         public static void Main()
         {
             var nativeApi = NativeApiLoader.Load(null);
+            nativeApi?.Start();
             Console.WriteLine($"Native layer: {nativeApi?.GetType().FullName ?? "not found"}");
 
             var plugin = new ExamplePlugin();

@@ -6,6 +6,8 @@ namespace Zalbevan.Tests
     using System.Globalization;
     using System.IO;
     using System.Linq;
+    using System.Net;
+    using System.Net.Sockets;
     using System.Reflection;
     using System.Threading;
     using Xunit;
@@ -93,12 +95,19 @@ namespace Zalbevan.Tests
         [Fact]
         public void ClientApplicationFollowsTheProcessEvents()
         {
-            // A copy of "yes" runs without arguments until it is stopped, as a started
-            // application does; "open -b NAME" of stubs/bin starts it from PATH.
+            // A copy of python3 runs without arguments until it is stopped, as a started
+            // application does, listening on a free port from the sitecustomize.py on its
+            // PYTHONPATH; "open -b NAME" of stubs/bin starts it from PATH.
             var name = $"zlbv{Process.GetCurrentProcess().Id}";
             var directory = Path.Combine(Path.GetTempPath(), name);
             Directory.CreateDirectory(directory);
-            File.Copy("/usr/bin/yes", Path.Combine(directory, name), true);
+            File.Copy("/usr/bin/python3", Path.Combine(directory, name), true);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            File.WriteAllText(Path.Combine(directory, "sitecustomize.py"), $"import socket\nsocket.create_server(('127.0.0.1', {port})).accept()\n");
+            Environment.SetEnvironmentVariable("PYTHONPATH", directory);
             var stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(HostingTests).Assembly.Location), "../../../../../stubs/bin"));
             Environment.SetEnvironmentVariable("PATH", $"{stubs}:{directory}:{Environment.GetEnvironmentVariable("PATH")}");
 
@@ -117,6 +126,7 @@ namespace Zalbevan.Tests
                 Assert.Equal("started", NextEvent());
                 Assert.True(plugin.IsRunning());
                 Assert.False(plugin.IsActive());
+                Assert.True(SpinWait.SpinUntil(() => application.GetOpenTcpIpPorts().Contains(port), 15000));
 
                 application.Activate();
                 Assert.Equal("activated", NextEvent());

@@ -21,6 +21,7 @@ namespace Zalbevan.Tests
 
             // Not on Windows the loader asks the library for the macOS class.
             var nativeApi = NativeApiLoader.Load(null);
+            nativeApi.Start();
             Assert.Equal("Zalbevan2Mac.Native.NativeAppMac", nativeApi.GetType().FullName);
             ((IDisposable)nativeApi).Dispose();
 

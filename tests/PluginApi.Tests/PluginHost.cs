@@ -4,14 +4,20 @@ namespace Zalbevan.Tests
     using System.Reflection;
 
     /// <summary>
-    /// Does the device service's part: loads the native layer through NativeApiLoader, hands it and
-    /// the client application to the plugin through their private InternalLoad, then loads it.
+    /// Does the device service's part: loads the native layer through NativeApiLoader and starts it,
+    /// hands it and the client application to the plugin through their private InternalLoad, then
+    /// loads it.
     /// </summary>
     internal static class PluginHost
     {
         private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
-        public static readonly Lazy<INativeApi> NativeApi = new Lazy<INativeApi>(() => NativeApiLoader.Load(null));
+        public static readonly Lazy<INativeApi> NativeApi = new Lazy<INativeApi>(() =>
+        {
+            var nativeApi = NativeApiLoader.Load(null);
+            nativeApi.Start();
+            return nativeApi;
+        });
 
         public static T Load<T>(T plugin, ClientApplication application = null) where T : Plugin
         {

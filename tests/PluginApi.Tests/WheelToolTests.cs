@@ -260,6 +260,8 @@ namespace Zalbevan.Tests
 
             public INativeMethods GetNativeMethods() => this._nativeMethods;
 
+            public void Start() => throw new NotSupportedException();
+            public void Stop() => throw new NotSupportedException();
             public IZalbevanMidiDevices GetZalbevanMidiDevices() => throw new NotSupportedException();
             public Midi.IMidiDevice GetMidiDevice() => throw new NotSupportedException();
             public INativeKeyboard GetNativeKeyboard() => throw new NotSupportedException();
