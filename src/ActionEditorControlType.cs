@@ -8,5 +8,7 @@ namespace Zalbevan
         KeyboardKey,
         NumericUpDown,
         Slider,
+        Textbox,
+        Listbox,
     }
 }

@@ -3,6 +3,7 @@ namespace Zalbevan
     public enum ClientApplicationStatus
     {
         Unknown = 0,
+        NotInstalled,
         Installed,
     }
 }

@@ -4,5 +4,6 @@ namespace Zalbevan
     {
         Left,
         Right,
+        Middle,
     }
 }

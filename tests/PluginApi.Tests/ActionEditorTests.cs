@@ -10,7 +10,8 @@ namespace Zalbevan.Tests
     {
     }
 
-    // A command as a plugin author writes it: a slider, a key and a hidden control.
+    // A command as a plugin author writes it: a slider, a key, a text box, a list box and a hidden
+    // control.
     public class VolumeCommand : ActionEditorCommand
     {
         public static readonly List<String> Runs = new List<String>();
@@ -21,6 +22,8 @@ namespace Zalbevan.Tests
             this.DisplayName = "Volume";
             this.ActionEditor.AddControlEx(new ActionEditorSlider("level", "Level"));
             this.ActionEditor.AddControlEx(new ActionEditorKeyboardKey("key", "Key"));
+            this.ActionEditor.AddControlEx(new ActionEditorTextbox("note", "Note")).SetPlaceholder("Optional");
+            this.ActionEditor.AddControlEx(new ActionEditorListbox("side", "Side"));
             this.ActionEditor.AddControlEx(new ActionEditorHidden("summary"));
             this.ActionEditor.ListboxItemsRequested += (s, e) =>
             {
@@ -86,19 +89,19 @@ namespace Zalbevan.Tests
             Assert.Contains(plugin.GetActions(), a => a.Name == "Volume" && a.HasActionEditor);
             Assert.True(plugin.TryGetActionEditorAction("Volume", out var volume));
             var controls = (IEnumerable<ActionEditorControlBase>)PluginHost.Call(volume.ActionEditor, "GetControls");
-            Assert.Equal(new[] { ActionEditorControlType.Slider, ActionEditorControlType.KeyboardKey, ActionEditorControlType.Hidden }, controls.Select(c => c.Type).ToArray());
+            Assert.Equal(new[] { ActionEditorControlType.Slider, ActionEditorControlType.KeyboardKey, ActionEditorControlType.Textbox, ActionEditorControlType.Listbox, ActionEditorControlType.Hidden }, controls.Select(c => c.Type).ToArray());
 
             // The host starts the editor, asks for list box items and sets a value.
             var state = new ActionEditorState { ["level"] = "7" };
             PluginHost.Call(volume.ActionEditor, "InvokeActionEditorStartedEvent", state);
-            var items = (ActionEditorListboxItemsRequestedEventArgs)PluginHost.Call(volume.ActionEditor, "InvokeListboxItemsRequestedEvent", state, "key");
+            var items = (ActionEditorListboxItemsRequestedEventArgs)PluginHost.Call(volume.ActionEditor, "InvokeListboxItemsRequestedEvent", state, "side");
             Assert.Equal(("left", "Left"), (items.SelectedItemName, items.Items.Single().DisplayName));
             PluginHost.Call(volume.ActionEditor, "InvokeControlValueChangedEvent", state, "level");
             Assert.Equal("level=7", state["summary"]);
             String changedList = null;
             plugin.ActionEditorListboxItemsChanged += (s, e) => changedList = e.ControlName;
-            volume.ActionEditor.ListboxItemsChanged("key");
-            Assert.Equal("key", changedList);
+            volume.ActionEditor.ListboxItemsChanged("side");
+            Assert.Equal("side", changedList);
 
             // Names, images and the command itself, for the values the editor saved.
             var parameters = new ActionEditorActionParameters(state);

@@ -21,6 +21,8 @@ namespace Zalbevan.Tests
             // The base layout's items come first, then the reset button of the adjustment.
             Assert.Equal(new[] { "Split", "ResetZoom" }, plugin.GetPluginActions(cut, true, DeviceType.Zalbevan20).Select(a => a.Name));
             Assert.Equal("Zoom", plugin.GetPluginActions(cut, false, DeviceType.Zalbevan20).Single().Name);
+            var split = plugin.GetModeOrSubMode("play").GetLayoutItems(DeviceControlType.Button).Single();
+            Assert.Equal(new[] { (Int32)DeviceControlCode.Dial1, (Int32)DeviceControlCode.Button3 }, split.DefaultControls.Select(c => c.Code));
             // Non-customizable modes are never offered as supported modes.
             Assert.Equal(new[] { "cut", "color" }, plugin.GetAction("Split").SupportedModes);
 
