@@ -6,8 +6,6 @@ namespace Zalbevan.Tests
     using System.Globalization;
     using System.IO;
     using System.Linq;
-    using System.Net;
-    using System.Net.Sockets;
     using System.Reflection;
     using System.Threading;
     using Xunit;
@@ -102,10 +100,7 @@ namespace Zalbevan.Tests
             var directory = Path.Combine(Path.GetTempPath(), name);
             Directory.CreateDirectory(directory);
             File.Copy("/usr/bin/python3", Path.Combine(directory, name), true);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = NetworkHelpers.GetFreeTcpPort();
             File.WriteAllText(Path.Combine(directory, "sitecustomize.py"), $"import socket\nsocket.create_server(('127.0.0.1', {port})).accept()\n");
             Environment.SetEnvironmentVariable("PYTHONPATH", directory);
             var stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(HostingTests).Assembly.Location), "../../../../../stubs/bin"));
