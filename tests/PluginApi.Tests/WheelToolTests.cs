@@ -231,14 +231,16 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
-        public void AxesScaleMovesByTheirRatiosAndDoubleTapResetsAll()
+        public void AxesScaleTurnsAndMovesByTheirRatiosAndDoubleTapResetsAll()
         {
             var parameters = P("AdjZ", "AdjX", "AdjY");
+            parameters["AdjustmentRatio"] = "4";
             parameters["ActionsRatio"] = "3,-2";
             var wheel = new Wheel(new WheelToolGenericAxes(), parameters);
+            wheel.Tool.ProcessEncoderEvent(Turn(2));
             wheel.Tool.ProcessTouchEvent(Touch(DeviceTouchEventType.Move, dx: 2, dy: -5));
             wheel.Tool.ProcessTouchEvent(Touch(DeviceTouchEventType.DoubleTap));
-            Assert.Equal(new[] { A("AdjX") + "|6", A("AdjY") + "|2", Reset("AdjZ") + "|0", Reset("AdjX") + "|0", Reset("AdjY") + "|0" }, wheel.Executed);
+            Assert.Equal(new[] { A("AdjZ") + "|8", A("AdjX") + "|6", A("AdjY") + "|2", Reset("AdjZ") + "|0", Reset("AdjX") + "|0", Reset("AdjY") + "|0" }, wheel.Executed);
         }
 
         [Fact]

@@ -38,7 +38,20 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             }
         }
 
-        protected override void OnEncoderEvent(DeviceEncoderEvent deviceEncoderEvent) => this.ExecuteAction(this.Adjustment, deviceEncoderEvent.Clicks);
+        protected override void OnEncoderEvent(DeviceEncoderEvent deviceEncoderEvent)
+        {
+            // The adjustment ratio scales the clicks as ExecuteActionRatio scales the moves.
+            var clicks = deviceEncoderEvent.Clicks;
+            if (this.AdjustmentRatio > 1)
+            {
+                clicks *= this.AdjustmentRatio;
+            }
+            else if (this.AdjustmentRatio < -1)
+            {
+                clicks /= Math.Abs(this.AdjustmentRatio);
+            }
+            this.ExecuteAction(this.Adjustment, clicks);
+        }
 
         protected override void OnTouchEvent(DeviceTouchEvent deviceTouchEvent)
         {

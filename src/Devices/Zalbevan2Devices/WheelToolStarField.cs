@@ -84,12 +84,13 @@ namespace Zalbevan.Devices.Zalbevan2Devices
                     // Size grows as the star nears: z=1000 gives 0.1, and z=1 gives about 0.2.
                     var s = (maxZ - star.z) / 10000;
 
+                    // Resets the transform first, so each star, the first one too, starts from the
+                    // same origin.
+                    bitmapBuilder.ResetMatrix();
                     bitmapBuilder.Translate(120, 120);
                     bitmapBuilder.Translate(a, b);
                     bitmapBuilder.Scale(s, s);
                     bitmapBuilder.FillCircle(0, 0, 20, BitmapColor.White);
-                    // Resets the transform so each star starts from the same origin.
-                    bitmapBuilder.ResetMatrix();
                 }
 
                 bitmapBuilder.TranslateToCenter();

@@ -765,15 +765,18 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         }
 
         /// <summary>
-        /// The timer is stopped and disposed after the builder, so an Elapsed tick already running
-        /// may still reach the disposed builder.
+        /// The timer is stopped first, and the builder and image are disposed under the drawing
+        /// lock, so a tick already drawing finishes before they go.
         /// </summary>
         public void Dispose()
         {
-            this._backgroundImage.Dispose();
-            this._bitmapBuilder.Dispose();
             this._timer.Stop();
             this._timer.Dispose();
+            lock (this._lockObject)
+            {
+                this._backgroundImage.Dispose();
+                this._bitmapBuilder.Dispose();
+            }
         }
     }
 
