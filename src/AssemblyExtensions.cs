@@ -232,7 +232,7 @@ namespace Zalbevan
         public static IEnumerable<Type> EnumerateConcreteClasses(this Assembly assembly, String fullBaseTypeName)
         {
             assembly.CheckNullArgument(nameof(assembly));
-            assembly.CheckNullArgument(nameof(fullBaseTypeName));
+            fullBaseTypeName.CheckNullArgument(nameof(fullBaseTypeName));
 
             foreach (Type type in assembly.GetTypes())
             {

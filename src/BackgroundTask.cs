@@ -34,14 +34,22 @@ namespace Zalbevan
             this._delayTimer.Elapsed += this.OnDelayTimerElapsed;
         }
 
-        public void Dispose() => this.Stop();
+        public void Dispose()
+        {
+            this.Stop();
+
+            this._delayTimer.Dispose();
+            this._waitingResetEvent.Dispose();
+            this._runningResetEvent.Dispose();
+        }
 
         public void Start()
         {
-            // Clears a stop request that no loop consumed, such as Stop called before Start, so
-            // the new loop does not exit at once.
-            this._runningResetEvent.Reset();
-            this._loopTask = Helpers.StartNewTask(this.Loop, TaskCreationOptions.LongRunning);
+            // Each loop waits on its own stop event: a stop request that no loop consumed, such as
+            // Stop called before Start, does not end the new loop, and a loop still inside the
+            // action after Stop keeps its request and ends once the action returns.
+            var runningResetEvent = this._runningResetEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
+            this._loopTask = Helpers.StartNewTask(() => this.Loop(runningResetEvent), TaskCreationOptions.LongRunning);
             this._loopTask.ConfigureAwait(false);
         }
 
@@ -75,11 +83,11 @@ namespace Zalbevan
 
         public void Signal() => this._waitingResetEvent.Set();
 
-        private void Loop()
+        private void Loop(EventWaitHandle runningResetEvent)
         {
             Tracer.Trace($"Starting background loop ({this._ownerName})");
 
-            var waitHandles = new WaitHandle[] { this._runningResetEvent, this._waitingResetEvent };
+            var waitHandles = new WaitHandle[] { runningResetEvent, this._waitingResetEvent };
 
             while (true)
             {
@@ -107,7 +115,7 @@ namespace Zalbevan
         }
 
         private readonly EventWaitHandle _waitingResetEvent;
-        private readonly EventWaitHandle _runningResetEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
+        private EventWaitHandle _runningResetEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
         private readonly System.Timers.Timer _delayTimer = new System.Timers.Timer();
 
         private Task _loopTask;

@@ -11,10 +11,10 @@ namespace Zalbevan
             {
                 return null;
             }
-            using (var ms = new MemoryStream(imageBytes))
-            {
-                return new System.Drawing.Bitmap(ms);
-            }
+            // GDI+ reads the stream again when the bitmap is saved or its frames are read, so the
+            // stream stays open for the bitmap's lifetime; a MemoryStream holds no handle.
+            var ms = new MemoryStream(imageBytes);
+            return new System.Drawing.Bitmap(ms);
         }
         public static byte[] ToArray(this System.Drawing.Bitmap bitmap)
         {
@@ -32,9 +32,12 @@ namespace Zalbevan
                 catch (System.InvalidOperationException)
                 {
                     // A bitmap with no source format can throw here, so a clone is saved in its
-                    // place, into the same stream.
-                    var clone = (System.Drawing.Image)bitmap.Clone();
-                    clone.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    // place, over whatever the failed save wrote.
+                    ms.SetLength(0);
+                    using (var clone = (System.Drawing.Image)bitmap.Clone())
+                    {
+                        clone.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    }
                 }
                 return ms.ToArray();
             }

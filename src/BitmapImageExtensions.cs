@@ -165,12 +165,14 @@ namespace Zalbevan
                 Tracer.Warning("Cannot crop null image");
                 return false;
             }
-            var newBitmap = originalBitmap.ToBitmap().TryCrop(x, y, width, height, out var croppedBytes);
-            if (newBitmap) {
-                originalBitmap.SetBytes(croppedBytes);
-                return true;
+            using (var bitmap = originalBitmap.ToBitmap()) {
+                var newBitmap = bitmap.TryCrop(x, y, width, height, out var croppedBytes);
+                if (newBitmap) {
+                    originalBitmap.SetBytes(croppedBytes);
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
 
         public static Boolean TryCrop(this SKBitmap originalBitmap, Int32 x, Int32 y, Int32 width, Int32 height, out Byte[] croppedBytes)
@@ -219,8 +221,10 @@ namespace Zalbevan
                 Tracer.Warning("Cannot get argb bytes of null image");
                 return null;
             }
-            // Undecodable bytes give a null bitmap and the next line throws.
             using (var bitmap = bytes.ToBitmap()) {
+                if (bitmap == null) {
+                    return null;
+                }
                 var imageBytes = new Byte[bitmap.Pixels.Length * 4];
                 Marshal.Copy(bitmap.GetPixels(), imageBytes, 0, imageBytes.Length);
                 return imageBytes;
@@ -360,7 +364,8 @@ namespace Zalbevan
                 originalBitmap.UpdateImageInfo();
                 using (var grayscaledBitmap = new SKBitmap(originalBitmap.Width, originalBitmap.Height, isOpaque: false)) {
                     using (var canvas = new SKCanvas(grayscaledBitmap)) {
-                        using (var image = SKImage.FromBitmap(originalBitmap.ToBitmap())) {
+                        using (var bitmap = originalBitmap.ToBitmap())
+                        using (var image = SKImage.FromBitmap(bitmap)) {
                             using (var paint = new SKPaint()) {
                                 // Rec 709 luma coefficients
                                 float[] colorMatrixMembers = new[] {

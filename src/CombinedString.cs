@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Zalbevan
 {
@@ -8,6 +9,8 @@ namespace Zalbevan
         public const String Separator = "___";
 
         public const String SeparatorReplacement = "#¤%&+?";
+
+        public const String UnderscoreReplacement = "#¤%&+!";
 
         public String String1 { get; }
 
@@ -83,11 +86,15 @@ namespace Zalbevan
         public static String Combine(params String[] substrings)
             => String.Join(Separator, substrings.Select(s => Escape(s)));
 
+        /// <summary>
+        /// An underscore at either end would merge with the separator beside it, so it is replaced
+        /// as well.
+        /// </summary>
         private static String Escape(String text)
-            => text?.Replace(Separator, SeparatorReplacement);
+            => text == null ? null : Regex.Replace(text.Replace(Separator, SeparatorReplacement), "^_|_$", UnderscoreReplacement);
 
         private static String Unescape(String text)
-            => text?.Replace(SeparatorReplacement, Separator);
+            => text?.Replace(SeparatorReplacement, Separator).Replace(UnderscoreReplacement, "_");
 
         /// <summary>
         /// Empty parts come back as null, the same as missing ones, so String1 to String4 are never

@@ -159,7 +159,8 @@ namespace Zalbevan
 
         private void AddGroup(String groupName)
         {
-            if (!this._groups.Contains(groupName))
+            // Group names match without case, as the entry keys do.
+            if (!this._groups.Contains(groupName, StringComparer.OrdinalIgnoreCase))
             {
                 this._groups.Add(groupName);
             }

@@ -133,23 +133,32 @@ namespace Zalbevan
             this._primaryText = primaryText;
             this._secondaryText = secondaryText;
 
+            // The bitmaps of the previous Show are released first.
+            this._primaryIcon?.Dispose();
+            this._secondaryIcon?.Dispose();
+
             this._primaryIcon = primaryIcon != null ? this.ConvertToSKBitmap(primaryIcon) : null;
 
             // An icon whose scaled width or height reaches the container width is resized to a
             // square the size of the container. Smaller icons keep their own size.
             if (this._primaryIcon != null && (Scale(this._primaryIcon.Width) >= this.PrimaryIconContainerRectWidth || Scale(this._primaryIcon.Height) >= this.PrimaryIconContainerRectWidth))
             {
-                this._primaryIcon = this._primaryIcon.Resize(new SKImageInfo(this.PrimaryIconContainerRectWidth, this.PrimaryIconContainerRectWidth), SKFilterQuality.High);
+                using (var decodedIcon = this._primaryIcon)
+                {
+                    this._primaryIcon = decodedIcon.Resize(new SKImageInfo(this.PrimaryIconContainerRectWidth, this.PrimaryIconContainerRectWidth), SKFilterQuality.High);
+                }
             }
 
             // An index of -1, an index out of range or an empty list all leave no secondary icon.
             // Any valid one is always resized to a square of SecondaryIconRectWidth.
-            this._secondaryIcon = this._secondaryIcons.Count > 0
-                                  && secondaryIconIndex >= 0
-                                  && secondaryIconIndex < this._secondaryIcons.Count
+            using (var decodedIcon = this._secondaryIcons.Count > 0
+                                     && secondaryIconIndex >= 0
+                                     && secondaryIconIndex < this._secondaryIcons.Count
                 ? this.ConvertToSKBitmap(this._secondaryIcons[secondaryIconIndex])
-                    .Resize(new SKImageInfo(this.SecondaryIconRectWidth, this.SecondaryIconRectWidth), SKFilterQuality.High)
-                : null;
+                : null)
+            {
+                this._secondaryIcon = decodedIcon?.Resize(new SKImageInfo(this.SecondaryIconRectWidth, this.SecondaryIconRectWidth), SKFilterQuality.High);
+            }
         }
 
         protected void OnPaint()
@@ -188,8 +197,8 @@ namespace Zalbevan
                 // This centres the icon in its container. Example at scale 1: container 80, icon
                 // 40, left = 9 + (80 - 40) / 2 = 29.
                 this._primaryIconRectangle = SKRect.Create(
-                    this._primaryIconContainerRectangle.Left + (this._primaryIconContainerRectangle.Width - this._primaryIcon.Width) / 2 / ScaleFactor,
-                    this._primaryIconContainerRectangle.Top + (this._primaryIconContainerRectangle.Height - this._primaryIcon.Height) / 2 / ScaleFactor,
+                    this._primaryIconContainerRectangle.Left + (this._primaryIconContainerRectangle.Width - this._primaryIcon.Width) / 2,
+                    this._primaryIconContainerRectangle.Top + (this._primaryIconContainerRectangle.Height - this._primaryIcon.Height) / 2,
                     Scale(this._primaryIcon.Width),
                     Scale(this._primaryIcon.Height));
             }

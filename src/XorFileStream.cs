@@ -41,13 +41,14 @@ namespace Zalbevan
 
         public override void Write(byte[] buffer, int offset, int count)
         {
+            // The bytes are masked in a copy, so the caller's buffer is left as it was.
+            var masked = new byte[count];
             for (int i = offset, n = 0; n < count; ++i, ++n)
             {
-                // The caller's buffer is masked in place and left masked after the write.
-                buffer[i] ^= _mask;
+                masked[n] = (byte)(buffer[i] ^ _mask);
             }
 
-            base.Write(buffer, offset, count);
+            base.Write(masked, 0, count);
         }
     }
 }

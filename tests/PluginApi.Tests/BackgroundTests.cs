@@ -65,6 +65,25 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
+        public void BackgroundTaskLoopStoppedInsideALongActionEndsAfterARestart()
+        {
+            var runs = new BlockingCollection<Int32>();
+            using (var release = new ManualResetEventSlim())
+            using (var task = new BackgroundTask(() => { runs.Add(1); release.Wait(); }, "test"))
+            {
+                task.Start();
+                task.Signal();
+                Assert.True(runs.TryTake(out _, 5000));
+                task.Stop();
+                task.Start();
+                release.Set();
+                task.Stop();
+                task.Signal();
+                Assert.False(runs.TryTake(out _, 300));
+            }
+        }
+
+        [Fact]
         public void EverySecondTickCarriesRemaindersAndRoundsUpAfterAPause()
         {
             var tick = new EverySecondTick(3);

@@ -102,6 +102,9 @@ namespace Zalbevan.Tests
 
             var gap = new CombinedString(CombinedString.GetString("x", "", "z"));
             Assert.Equal((null, 3), (gap.String2, gap.PartsCount));
+
+            var edges = new CombinedString(CombinedString.GetString("a_", "__b"));
+            Assert.Equal(("a_", "__b"), (edges.String1, edges.String2));
         }
 
         [Fact]

@@ -98,6 +98,11 @@ namespace Zalbevan.Tests
             Assert.True(read.GetBoolean("Audio", "Muted", false));
             Assert.Equal(7, read.GetInt32("Audio", "Muted", 7));
             Assert.StartsWith("[Audio]", File.ReadAllText(filePath));
+
+            read.SetString("window", "Height", "480");
+            var again = new ConfigurationFile(filePath);
+            Assert.True(again.Load());
+            Assert.Equal("480", again.GetString("Window", "Height", null));
         }
 
         [Fact]
@@ -112,7 +117,7 @@ namespace Zalbevan.Tests
             var xorPath = this._directory.MakeFilePath("log.json");
             using (var stream = new XorFileStream(xorPath, FileMode.Create, FileAccess.Write, FileShare.None))
             {
-                stream.Write((Byte[])data.Clone(), 0, data.Length);
+                stream.Write(data, 0, data.Length);
             }
             Assert.NotEqual(data, File.ReadAllBytes(xorPath));
             var read = new Byte[data.Length];
