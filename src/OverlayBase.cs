@@ -197,8 +197,8 @@ namespace Zalbevan
                 // This centres the icon in its container. Example at scale 1: container 80, icon
                 // 40, left = 9 + (80 - 40) / 2 = 29.
                 this._primaryIconRectangle = SKRect.Create(
-                    this._primaryIconContainerRectangle.Left + (this._primaryIconContainerRectangle.Width - this._primaryIcon.Width) / 2,
-                    this._primaryIconContainerRectangle.Top + (this._primaryIconContainerRectangle.Height - this._primaryIcon.Height) / 2,
+                    this._primaryIconContainerRectangle.Left + (this._primaryIconContainerRectangle.Width - Scale(this._primaryIcon.Width)) / 2,
+                    this._primaryIconContainerRectangle.Top + (this._primaryIconContainerRectangle.Height - Scale(this._primaryIcon.Height)) / 2,
                     Scale(this._primaryIcon.Width),
                     Scale(this._primaryIcon.Height));
             }
