@@ -43,12 +43,11 @@ namespace Zalbevan
         /// </summary>
         private void TimerCallback(Object sender, EventArgs eventArgs)
         {
-            // Handlers are invoked while the lock is held and the lists are being enumerated. A
-            // handler that adds or removes items on this thread re-enters the lock, and the
-            // changed list then makes the foreach throw.
+            // Handlers are invoked while the lock is held. A handler that adds or removes items on
+            // this thread re-enters the lock, so each tick walks a copy of the lists.
             lock (this._lockObject)
             {
-                foreach (var fileItem in this._fileItems)
+                foreach (var fileItem in this._fileItems.ToArray())
                 {
                     // IsChanged refreshes the item's snapshot when it reports a change, so each
                     // transition is reported once.
@@ -58,7 +57,7 @@ namespace Zalbevan
                         this.FileChanged?.Invoke(this, new FileSystemWatchdogEventArgs(eventType, fileItem.Path, fileItem.Tag));
                     }
                 }
-                foreach (var directoryItem in this._directoryItems)
+                foreach (var directoryItem in this._directoryItems.ToArray())
                 {
                     if (directoryItem.IsChanged(out var eventType))
                     {
@@ -228,10 +227,19 @@ namespace Zalbevan
                     if (directoryInfo.Exists)
                     {
                         // The hash is only recomputed, by enumerating the folder, when the cheaper
-                        // timestamp and attribute check passes.
-                        if (this.IsSame(directoryInfo) &&
-                            (this._hash == this.GetHash(directoryInfo)))
+                        // timestamp and attribute check passes. A folder that cannot be read, or is
+                        // gone since the check above, keeps its snapshot until the next tick.
+                        try
                         {
+                            if (this.IsSame(directoryInfo) &&
+                                (this._hash == this.GetHash(directoryInfo)))
+                            {
+                                return false;
+                            }
+                        }
+                        catch (Exception exc)
+                        {
+                            Tracer.Warning(exc, $"Cannot read directory '{this.Path}'");
                             return false;
                         }
                         this.UpdateDirectoryInfo(directoryInfo);

@@ -256,9 +256,8 @@ namespace Zalbevan
          {
             var value = pair.Value;
 
-            // A null value in x throws NullReferenceException here, because Equals is called on
-            // the value itself.
-            if (!value.Equals(y[pair.Key]))
+            // The static Equals lets a null value in either dictionary compare instead of throwing.
+            if (!object.Equals(value, y[pair.Key]))
             {
                // items are different
                return false;
@@ -478,8 +477,8 @@ namespace Zalbevan
       /// <returns><c>true</c> if stringToAdd was added to stringList; otherwise <c>false</c>.</returns>
       public static bool AddUniqueNoCase(this List<string> stringList, string stringToAdd)
       {
-         // A null list makes ContainsNoCase false, so the Add below throws NullReferenceException.
-         if (stringList.ContainsNoCase(stringToAdd))
+         // A null list returns false without adding anything, as in AddUnique.
+         if (stringList == null || stringList.ContainsNoCase(stringToAdd))
          {
             return false;
          }

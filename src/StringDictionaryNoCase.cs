@@ -19,14 +19,11 @@ namespace Zalbevan
         public UInt64 GetKnuthHash()
         {
             UInt64 hash = 0;
-            foreach (var key in this.Keys)
+            foreach (var pair in this)
             {
-                hash += key.GetKnuthHash();
-            }
-            foreach (var value in this.Values)
-            {
-                // A null value would fail here unless GetKnuthHash handles null.
-                hash += value.GetKnuthHash();
+                // Each value is mixed with its own key, so values swapped between keys change the
+                // hash. A null value would fail here unless GetKnuthHash handles null.
+                hash += pair.Key.GetKnuthHash() ^ (pair.Value.GetKnuthHash() * 31);
             }
             return hash;
         }

@@ -263,7 +263,7 @@ namespace Zalbevan
         }
 
         // Parsing
-        public static Single ParseInt32(this String text) => Int32.TryParse(text, out var value) ? value : 0;
+        public static Int32 ParseInt32(this String text) => Int32.TryParse(text, out var value) ? value : 0;
         public static Single ParseSingle(this String text) => text.TryParseSingle(out var value) ? value : 0;
         /// <summary>
         /// Commas become dots before parsing, so "1,5" reads as 1.5, but a thousands separator such
@@ -506,12 +506,14 @@ namespace Zalbevan
             }
 
             // The leading '?' is required and stripped; pairs split on '&' or ';'. Because '='
-            // splitting drops empty pieces, "a==b" becomes parts ["a","b"] and "a=" becomes ["a"]
-            // with value "". Repeated keys are joined with commas, so "?x=1&x=2" yields x ->
-            // "1,2". Values holding '=' are rejoined, so "?k=a=b" yields k -> "a=b".
+            // splitting drops empty pieces, "a==b" becomes parts ["a","b"], "a=" becomes ["a"]
+            // with value "", and a lone "=" leaves no parts and is dropped. Repeated keys are
+            // joined with commas, so "?x=1&x=2" yields x -> "1,2". Values holding '=' are
+            // rejoined, so "?k=a=b" yields k -> "a=b".
             keyValuePairs = query.Substring(1)
                                  .Split(new[] { '&', ';' }, StringSplitOptions.RemoveEmptyEntries)
                                  .Select(parameter => parameter.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries))
+                                 .Where(parts => parts.Length > 0)
                                  .Select(p1 => p1.Select(p2 => Uri.UnescapeDataString(p2)).ToArray())
                                  .GroupBy(parts => parts[0], parts => parts.Length > 2 ? String.Join("=", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : "")
                                  .ToDictionary(grouping => grouping.Key, grouping => String.Join(",", grouping));
@@ -536,6 +538,7 @@ namespace Zalbevan
                        .TrimStart(new[] { '?' })
                        .Split(new[] { '&', ';' }, StringSplitOptions.RemoveEmptyEntries)
                        .Select(parameter => parameter.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries))
+                       .Where(parts => parts.Length > 0)
                        .Select(p1 => p1.Select(p2 => Uri.UnescapeDataString(p2)).ToArray())
                        .GroupBy(parts => parts[0], parts => parts.Length > 2 ? String.Join("=", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : "")
                        .ToDictionary(grouping => grouping.Key, grouping => String.Join(",", grouping));

@@ -120,6 +120,22 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
+        public void CollectionHelpersTakeNullListsAndValues()
+        {
+            Assert.False(((List<String>)null).AddUniqueNoCase("a"));
+            var x = new Dictionary<String, String> { ["a"] = null, ["b"] = "1" };
+            Assert.False(x.IsSameAs(new Dictionary<String, String> { ["a"] = null, ["b"] = "2" }));
+        }
+
+        [Fact]
+        public void QueryParsingDropsALoneEqualsSign()
+        {
+            Assert.True("?a=1&=".ParseQueryKeyValuePairs(out var pairs));
+            Assert.Equal(new[] { "a=1" }, pairs.Select(p => p.Key + "=" + p.Value));
+            Assert.Equal(new[] { "a=1" }, "page?a=1&=".ParseQueryKeyValuePairs().Select(p => p.Key + "=" + p.Value));
+        }
+
+        [Fact]
         public void DeviceTypeNumberComesFromTheModelName()
         {
             Assert.Equal(40, DeviceType.Zalbevan40.GetDeviceTypeNumber());
