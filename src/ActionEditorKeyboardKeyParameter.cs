@@ -265,7 +265,7 @@ namespace Zalbevan
         public override Int32 GetHashCode()
             => this._controlBehavior.GetHashCode()
             ^ this.KeyboardChar.GetHashCode()
-            ^ this.KeyboardKey.GetHashCode()
+            ^ (this.KeyboardKey?.GetHashCode() ?? 0)
             ^ this.KeyboardLayoutId.GetHashCode()
             ;
 

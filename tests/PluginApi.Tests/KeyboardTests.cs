@@ -46,5 +46,12 @@ namespace Zalbevan.Tests
             Assert.Null("Hyper+KeyA".GetKeyboardKey());
             Assert.True(new KeyboardKey(VirtualKeyCode.Minus, ModifierKey.Shift) == '_'.GetKeyboardKey());
         }
+
+        [Fact]
+        public void CharacterParametersGoIntoSetsAndAreFoundAgain()
+        {
+            var parameters = new HashSet<ActionEditorKeyboardKeyParameter> { new ActionEditorKeyboardKeyParameter('a') };
+            Assert.Contains(ActionEditorKeyboardKeyParameter.Parse("0061"), parameters);
+        }
     }
 }
