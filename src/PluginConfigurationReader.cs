@@ -105,12 +105,14 @@ namespace Zalbevan
                 throw new InvalidOperationException("'actions' tag not found");
             }
 
-            while(reader.ReadToFollowing("group"))
+            // ReadOuterXml leaves the reader on the node after the group, which may already be the
+            // next group; ReadToFollowing would step over it.
+            while(reader.IsStartElement("group") || reader.ReadToFollowing("group"))
             {
                 var groupName = reader.GetAttribute("displayName") ?? "";
-                // ReadOuterXml moves the reader past the whole group, so the next ReadToFollowing
-                // starts after it. The group's XML is then scanned three separate times, once each
-                // for commands, adjustments and doubles.
+                // ReadOuterXml moves the reader past the whole group, so the next search starts
+                // after it. The group's XML is then scanned three separate times, once each for
+                // commands, adjustments and doubles.
                 var outerXml = reader.ReadOuterXml();
                 this.ReadActions(groupName, outerXml, true);
                 this.ReadActions(groupName, outerXml, false);
@@ -271,7 +273,8 @@ namespace Zalbevan
                 throw new InvalidOperationException("'layouts' tag not found");
             }
 
-            while(reader.ReadToFollowing("layout"))
+            // As with groups, the node after a layout's ReadOuterXml may be the next layout.
+            while(reader.IsStartElement("layout") || reader.ReadToFollowing("layout"))
             {
                 var layoutName = reader.GetAttribute("name");
 
@@ -449,13 +452,15 @@ namespace Zalbevan
             }
             else
             {
-                // In the recursive call the XML is a single mode element. This first read consumes
-                // that mode itself, so the loop below sees only its nested modes.
+                // In the recursive call the XML is a single mode element. These first reads
+                // consume that mode itself, so the loop below sees only its nested modes.
                 reader.ReadToFollowing("mode");
+                reader.Read();
             }
             var result = new List<PluginMode>();
 
-            while(reader.ReadToFollowing("mode"))
+            // As with groups, the node after a mode's ReadOuterXml may be the next mode.
+            while(reader.IsStartElement("mode") || reader.ReadToFollowing("mode"))
             {
                 var os = reader.GetAttribute("os");
 
@@ -463,6 +468,8 @@ namespace Zalbevan
                 // the mode.
                 if(!String.IsNullOrEmpty(os) && (os.EqualsNoCase("win") && !Helpers.IsWindows() || os.EqualsNoCase("mac") && !Helpers.IsMacintosh()))
                 {
+                    // Skipped with its nested modes.
+                    reader.Skip();
                     continue;
                 }
                 var name = reader.GetAttribute("name");

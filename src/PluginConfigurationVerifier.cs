@@ -64,8 +64,9 @@ namespace Zalbevan
                     return;
                 }
                 // HasSubModes consumes the mode element through ReadOuterXml, so nested modes are
-                // not visited by this loop.
-                while (reader.ReadToFollowing("mode"))
+                // not visited by this loop. The reader is then on the node after the mode, which
+                // may already be the next mode; ReadToFollowing would step over it.
+                while (reader.IsStartElement("mode") || reader.ReadToFollowing("mode"))
                 {
                     //
                     bool HasSubModes()
@@ -141,7 +142,8 @@ namespace Zalbevan
                 this._commandNames.AddRange(GenericActions.GetActionNames(true));
                 this._adjustmentNames.AddRange(GenericActions.GetActionNames(false));
                 //
-                while (reader.ReadToFollowing("group"))
+                // As with modes, the node after a group's ReadOuterXml may be the next group.
+                while (reader.IsStartElement("group") || reader.ReadToFollowing("group"))
                 {
                     var groupName = reader.GetAttribute("displayName");
                     this.CheckName(groupName, "Group");
@@ -210,7 +212,8 @@ namespace Zalbevan
         {
             using (var reader = XmlReader.Create(new StringReader(xml)))
             {
-                while (reader.ReadToFollowing("layout"))
+                // As with modes, the node after a layout's ReadOuterXml may be the next layout.
+                while (reader.IsStartElement("layout") || reader.ReadToFollowing("layout"))
                 {
                     var layoutName = reader.GetAttribute("name");
                     this.CheckName(layoutName, "Layout");

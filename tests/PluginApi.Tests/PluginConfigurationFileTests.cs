@@ -48,6 +48,28 @@ namespace Zalbevan.Tests
             Assert.Equal(4, Verify("<configuration><modes><mode name='main' /></modes><actions><group displayName='G'>"
                 + "<command name='A' /><command name='A' /></group></actions><layouts><layout name='other'>"
                 + "<command name='B' defaultControls='Knob' /></layout></layouts></configuration>"));
+            // With no whitespace between siblings, each second one is checked too: mode 'b' without
+            // its layout, group 'G' and layout 'a' declared twice.
+            Assert.Equal(3, Verify("<configuration><modes><mode name='a' /><mode name='b' /></modes><actions><group displayName='G' />"
+                + "<group displayName='G' /></actions><layouts><layout name='a' /><layout name='a' /></layouts></configuration>"));
+        }
+
+        [Fact]
+        public void ReaderTakesEverySiblingWithoutWhitespaceBetweenThem()
+        {
+            var reader = Activator.CreateInstance(typeof(Plugin).Assembly.GetType("Zalbevan.PluginConfigurationReader"), true);
+            PluginHost.Call(reader, "Read", "Compact", "<configuration><modes><mode name='a' /><mode name='b'><mode name='b1' /><mode name='b2' layoutName='a' /></mode>"
+                + "<mode name='w' os='win'><mode name='w1' /></mode></modes><actions><group displayName='G'><command name='A' /></group><group displayName='H'>"
+                + "<command name='B' /></group></actions><layouts><layout name='a'><command name='A' /></layout><layout name='b1' base='a'><command name='B' />"
+                + "</layout></layouts></configuration>");
+
+            Object Get(String property) => reader.GetType().GetProperty(property).GetValue(reader);
+            Assert.Equal(new[] { "A", "B" }, ((List<PluginAction>)Get("PluginActions")).Select(a => a.Name));
+            // The mode for Windows only is left out here, with its nested mode.
+            var modes = (PluginMode[])Get("PluginModes");
+            Assert.Equal(new[] { "a", "b" }, modes.Select(m => m.Name));
+            Assert.Equal(new[] { "b1", "b2" }, modes[1].GetSubModes().Select(m => m.Name));
+            Assert.Equal(new[] { "A", "B" }, modes[1].GetSubModes()[0].GetLayoutItems(DeviceControlType.Button).Select(i => i.ActionName));
         }
 
         [Fact]
