@@ -70,9 +70,7 @@ namespace Zalbevan
             var result = this.TryCallSafe(this.OnLoad, nameof(this.OnLoad));
             if (result)
             {
-                // The lookup always passes null, not actionParameter, so every parameter receives
-                // the action-level command display name.
-                string GetCommandDisplayName(string actionParameter) => this.TryGetCommandDisplayName(null, PluginImageSize.None, out var displayName) ? displayName : this.DisplayName;
+                string GetCommandDisplayName(string actionParameter) => this.TryGetCommandDisplayName(actionParameter, PluginImageSize.None, out var displayName) ? displayName : this.DisplayName;
                 // The null-coalescing assignment keeps any reset name already set, so calling Load
                 // again leaves it unchanged.
                 this.ResetDisplayName = this.ResetDisplayName ?? GetCommandDisplayName(null);

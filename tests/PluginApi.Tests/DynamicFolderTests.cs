@@ -137,6 +137,11 @@ namespace Zalbevan.Tests
             Assert.Equal(2, folder.GetEncoderRotateActionNames(DeviceType.All).Count());
             // The adjustment has a reset, so pressing the dial resets each parameter.
             Assert.Equal(2, folder.GetEncoderPressActionNames(DeviceType.All).Count());
+
+            // Each parameter's reset is named after that parameter.
+            var name = typeof(ChannelAdjustment).FullName;
+            var right = plugin.GetActionParameters(name).Single(p => p.Name == "right");
+            Assert.Equal("Right level", right.GetDisplayName(plugin.GetAction(PluginAction.GetResetActionName(name))));
         }
     }
 }
