@@ -2042,7 +2042,9 @@ namespace Zalbevan {
                 if (!IsEmpty) {
                     // The command folder action is registered only when at least one folder
                     // loaded.
-                    plugin._actions.Add(CommandFolderActionName, new PluginAction(true, CommandFolderActionName, "Command Folder", "", "", true, false, (KeyboardShortcut)null, (string)null, DeviceType.None));
+                    // Set, not added: it stays in _actions when the plugin is unloaded and loaded
+                    // again.
+                    plugin._actions[CommandFolderActionName] = new PluginAction(true, CommandFolderActionName, "Command Folder", "", "", true, false, (KeyboardShortcut)null, (string)null, DeviceType.None);
                 }
             }
 

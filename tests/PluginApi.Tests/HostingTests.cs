@@ -10,6 +10,19 @@ namespace Zalbevan.Tests
     using System.Threading;
     using Xunit;
 
+    // Plugin author's code: a command folder, found among the public types like the pages.
+#pragma warning disable CS0618 // deprecated, and still loaded
+    public class TestFolder : PluginCommandFolder
+#pragma warning restore CS0618
+    {
+        public TestFolder()
+            : base("Folder", "Folders")
+        {
+        }
+
+        protected override IEnumerable<String> GetActions(DeviceControlActionType controlActionType) => Array.Empty<String>();
+    }
+
     /// <summary>
     /// Drives a plugin the way the device service does: the native layer from NativeApiLoader,
     /// the private loaders by reflection, then the public calls.
@@ -41,6 +54,11 @@ namespace Zalbevan.Tests
             plugin.TryUnload();
             Assert.False(command.IsLoaded);
             Assert.DoesNotContain(plugin.GetActions(), a => a.Name.EndsWith(AdjustmentName) || a.Name == command.Name);
+
+            // Loading again finds the command folder again, although its action stayed registered.
+            Assert.True(plugin.TryLoad());
+            Assert.Single(plugin.CommandFolders.GetPages());
+            plugin.TryUnload();
             plugin.Dispose();
         }
 
