@@ -239,11 +239,10 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// BeginInvoke runs the handlers asynchronously on a thread-pool thread. Handlers must not
-        /// touch UI controls directly. It also needs a delegate with a single subscriber, or it
-        /// throws.
+        /// Helpers.BeginInvoke runs every handler on a thread-pool task and logs what a handler
+        /// throws. Handlers must not touch UI controls directly.
         /// </summary>
-        public void SendModifiedEvent() => Modified?.BeginInvoke(this, new EventArgs());
+        public void SendModifiedEvent() => Helpers.BeginInvoke(Modified, this, new EventArgs());
 
         /// <summary>
         /// Pages and strings added while LoadXml runs would each save here; those saves are
