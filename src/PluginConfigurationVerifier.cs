@@ -237,7 +237,6 @@ namespace Zalbevan
         private void VerifyLayoutActions(string layoutName, string modeXml, string tagName, bool isCommand)
         {
             var pluginActions = this.GetPluginActionNames(isCommand);
-            // This list is never filled, so the check against it never matches.
             var parametrizedPluginActions = new List<string>();
             using (var subReader = XmlReader.Create(new StringReader(modeXml)))
             {
@@ -260,6 +259,10 @@ namespace Zalbevan
                         {
                             this.AddError("Layout '" + layoutName + "' " + tagName + " '" + actionName + "': multiple definitions");
                         }
+                    }
+                    else
+                    {
+                        parametrizedPluginActions.Add(actionName);
                     }
                     var itemPrefix = "Layout '" + layoutName + "' " + tagName;
                     // An action with neither control attribute gets this error, but both

@@ -41,11 +41,10 @@ namespace Zalbevan
             {
                 userName = "";
             }
-            // Value is set before the tokens, so the changed event can fire while the tokens still
-            // hold their old values.
-            Value = userName;
+            // The tokens are set before Value, whose changed event handlers may read them.
             AccessToken = accessToken;
             RefreshToken = refreshToken;
+            Value = userName;
 
             SaveSettings();
 
