@@ -53,9 +53,9 @@ namespace Zalbevan
 
         public void ReportLogout()
         {
-            Value = null;
             AccessToken = null;
             RefreshToken = null;
+            Value = null;
 
             SaveSettings();
 
@@ -85,10 +85,10 @@ namespace Zalbevan
             serviceEvents.UrlCallbackReceived += OnUrlCallbackReceived;
 
             // Restoring Value goes through the setter and raises the changed event when a stored
-            // value exists.
-            Value = RestoreSetting("Value", null);
+            // value exists, so the tokens are restored first.
             AccessToken = RestoreSetting("AccessToken", null);
             RefreshToken = RestoreSetting("RefreshToken", null);
+            Value = RestoreSetting("Value", null);
         }
 
         protected override void Unload()
