@@ -55,7 +55,7 @@ namespace Zalbevan
             {
                 if (scriptPath.StartsWith('~'))
                 {
-                    scriptPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), scriptPath.Substring(1));
+                    scriptPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), scriptPath.Substring(1).TrimStart('/'));
                 }
 
                 if (!File.Exists(scriptPath))

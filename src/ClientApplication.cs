@@ -287,8 +287,8 @@ namespace Zalbevan
                         }
                         else
                         {
-                            // _isProcessActive is left unchanged here. IsActive still returns
-                            // false because IsRunning does.
+                            // With no instance left, the application is no longer active either.
+                            _isProcessActive = false;
                             _processId = -1;
                             _processName = "";
                             Tracer.Trace($"{this.Plugin.Name}: ApplicationStopped event raised {e.ProcessId} '{e.ProcessName}'");
@@ -579,7 +579,7 @@ namespace Zalbevan
                         // inside the application resolve there.
                         startInfo.WorkingDirectory = Path.GetDirectoryName(executablePath);
                         Tracer.Trace("Starting '" + startInfo.FileName + "' from '" + startInfo.WorkingDirectory + "'");
-                        Process.Start(startInfo);
+                        Process.Start(startInfo)?.Dispose();
                     }
                     else
                     {
@@ -593,7 +593,7 @@ namespace Zalbevan
                         Tracer.Trace("Starting '" + bundleName + "'");
                         // Launches by bundle identifier with the open command. Only the main
                         // bundle name is used, not the full list.
-                        Process.Start("open", "-b '" + bundleName + "'");
+                        Process.Start("open", "-b \"" + bundleName + "\"")?.Dispose();
                     }
                 }
             }

@@ -156,6 +156,10 @@ namespace Zalbevan
             catch (Exception ex)
             {
                 Tracer.Error($"Error in handling named pipe server message '{_thisPipeName}'", ex);
+                // A failed exchange frees its instance too, once the next one listens.
+                var failed = iar.AsyncState as NamedPipeServerStream;
+                SpinWait.SpinUntil(() => _listeningStream != failed, this.SendTimeout);
+                failed?.Dispose();
             }
         }
 

@@ -108,7 +108,10 @@ namespace Zalbevan
                 Marshal.StructureToPtr(structAddress, sockaddr, false);
                 Marshal.Copy(sockaddr, arrayAddress, 0, arrayAddress.Length);
 
-                data = InteropNativeMethods.CFDataCreate(IntPtr.Zero, Marshal.UnsafeAddrOfPinnedArrayElement(arrayAddress, 0), (IntPtr)arrayAddress.Length);
+                // The array is pinned while CFDataCreate copies it, so a collection cannot move it.
+                var pinned = GCHandle.Alloc(arrayAddress, GCHandleType.Pinned);
+                data = InteropNativeMethods.CFDataCreate(IntPtr.Zero, pinned.AddrOfPinnedObject(), (IntPtr)arrayAddress.Length);
+                pinned.Free();
                 // Binding returns a non-Success code when the port is taken or not allowed, and
                 // the method then reports 0.
                 var bindResult = InteropNativeMethods.CFSocketSetAddress(socket, data);
@@ -146,10 +149,12 @@ namespace Zalbevan
             {
                 // Runs on every exit, including the early 0 returns and exceptions. The native
                 // descriptor is fetched before the socket is invalidated and closed, and only then
-                // is the CFSocket reference released.
+                // is the CFSocket reference released. Invalidating leaves the descriptor open, so
+                // only the close below closes it.
                 if (socket != IntPtr.Zero)
                 {
                     var native = InteropNativeMethods.CFSocketGetNative(socket);
+                    InteropNativeMethods.CFSocketSetSocketFlags(socket, InteropNativeMethods.CFSocketGetSocketFlags(socket) & ~InteropNativeMethods.CFSocketFlags.kCFSocketCloseOnInvalidate);
                     InteropNativeMethods.CFSocketInvalidate(socket);
                     InteropNativeMethods.close(native);
                     InteropNativeMethods.CFRelease(socket);
@@ -235,7 +240,8 @@ namespace Zalbevan
                 Success = 0
             }
 
-            public enum CFSocketFlags
+            // CFOptionFlags: an unsigned long, 64 bits on macOS.
+            public enum CFSocketFlags : UInt64
             {
                 kCFSocketAutomaticallyReenableReadCallBack = 1,
                 kCFSocketAutomaticallyReenableAcceptCallBack = 2,

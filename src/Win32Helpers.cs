@@ -7,8 +7,8 @@ namespace Zalbevan
     {
         public static string GetProgramFiles32()
         {
-            // On 32-bit Windows this variable is missing, and the text comes back unexpanded.
-            return ExpandEnvironmentVariables("%ProgramFiles(x86)%");
+            // On 32-bit Windows this variable is missing, so the one Program Files folder is used.
+            return GetEnvironmentVariable("ProgramFiles(x86)") ?? GetFolderPath(SpecialFolder.ProgramFiles);
         }
 
         public static string GetProgramFiles64()

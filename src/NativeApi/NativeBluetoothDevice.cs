@@ -72,6 +72,10 @@ namespace Zalbevan
             if (this._service == null)
             {
                 Tracer.Error($"{results.Services.Count} services found");
+                foreach (var service in results.Services)
+                {
+                    service.Dispose();
+                }
                 this.Disconnect();
                 return false;
             }

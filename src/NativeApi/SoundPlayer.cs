@@ -47,8 +47,7 @@ namespace Zalbevan
                 {
 					 this._waveStream.Dispose();
 				}
-				// Replaces any previous stream, which was disposed above; Load(Stream) does not
-				// dispose an earlier one.
+				// Replaces any previous stream, which was disposed above, as Load(Stream) does.
 				this._waveStream = new MediaFoundationReader(filePath);
                 _waveOutEvent.DeviceNumber = deviceIndex;
                 _waveOutEvent.Init(this._waveStream);
@@ -95,6 +94,7 @@ namespace Zalbevan
 			try
 			{
 				Tracer.Trace(String.Format("Loading sound file '{0}'", fileFormat));
+				this._waveStream?.Dispose();
 				switch (fileFormat)
 				{
 					case NativeSoundPlayerFileFormat.Wave:

@@ -219,9 +219,10 @@ namespace Zalbevan.SimpleWebSocket
         }
 
         /// <summary>
-        /// Without a configured encoding, strings go out as UTF-8.
+        /// Without a configured encoding, strings go out as UTF-8; a null string goes out empty, as
+        /// a null array does.
         /// </summary>
-        private void Send(string message, int messageId) => Send((this._encoding ?? Encoding.UTF8).GetBytes(message), messageId);
+        private void Send(string message, int messageId) => Send(message == null ? null : (this._encoding ?? Encoding.UTF8).GetBytes(message), messageId);
 
         private void Send(byte[] message, int messageId)
         {

@@ -72,6 +72,18 @@ namespace Zalbevan.Tests
                 server.Start(request => "reply to " + request);
                 client.Start(request => "client got " + request);
 
+                // More clients than the server has pipe instances connect and leave with no
+                // request, so each exchange ends in an error; the server still answers.
+                for (var i = 0; i < 12; i++)
+                {
+                    using (var leaving = new System.IO.Pipes.NamedPipeClientStream(NamedPipeServer.GetPipeName(name)))
+                    {
+                        leaving.Connect(1000);
+                    }
+                }
+                var answered = System.Threading.Tasks.Task.Run(() => client.SendAndReceive("question", out var reply) && reply == "reply to question");
+                Assert.True(answered.Wait(5000) && answered.Result);
+
                 // More requests than the server has pipe instances.
                 String response = null;
                 for (var i = 0; i < 12; i++)

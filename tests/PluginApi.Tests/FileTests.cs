@@ -187,5 +187,28 @@ namespace Zalbevan.Tests
             var placeholder = typeof(BitmapImage).Assembly.ReadImage("Zalbevan.Drawing.BitmapImageFormatNotSupported.png");
             Assert.Equal(80, placeholder.Width);
         }
+
+        [Fact]
+        public void AppleScriptFileUnderTheHomeFolderIsFound()
+        {
+            // A file that is found goes on to the native library, which is missing here.
+            var name = $"zlbv{Guid.NewGuid():N}.scpt";
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), name);
+            File.WriteAllText(path, "");
+            var listener = new System.Diagnostics.TextWriterTraceListener(new StringWriter());
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            Tracer.EnableTracing(true);
+            try
+            {
+                Assert.False(AppleScript.TryRunFromFile("~/" + name));
+                Assert.Contains("Failed to run AppleScript", listener.Writer.ToString());
+            }
+            finally
+            {
+                Tracer.EnableTracing(false);
+                System.Diagnostics.Trace.Listeners.Remove(listener);
+                File.Delete(path);
+            }
+        }
     }
 }
