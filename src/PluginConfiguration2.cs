@@ -676,7 +676,9 @@ namespace Zalbevan
             using (var stringReader = new StringReader(mainXml))
             using (var xmlReader = XmlReader.Create(stringReader))
             {
-                while (xmlReader.ReadToFollowing("macro"))
+                // ReadOuterXml leaves the reader on the node after a macro, which may already be
+                // the next macro; ReadToFollowing would step over it.
+                while (xmlReader.IsStartElement("macro") || xmlReader.ReadToFollowing("macro"))
                 {
                     // A macro without a name is skipped with a warning. Its body is not consumed,
                     // so the search continues inside it.
@@ -685,6 +687,7 @@ namespace Zalbevan
                     if (string.IsNullOrEmpty(macroName))
                     {
                         Tracer.Warning("No macro name");
+                        xmlReader.Read();
                         continue;
                     }
 
@@ -706,8 +709,8 @@ namespace Zalbevan
                         : supportedOsString.EqualsNoCase("mac") ? 2 : 255);
 
                     // ReadOuterXml moves the reader past this macro's end tag. This is why the
-                    // next ReadToFollowing finds the following sibling and does not descend into
-                    // this macro's actions. All attributes must be read before this call.
+                    // next search finds the following sibling and does not descend into this
+                    // macro's actions. All attributes must be read before this call.
                     var macroXml = xmlReader.ReadOuterXml();
 
                     if (isCommand)
@@ -872,13 +875,16 @@ namespace Zalbevan
             using (var stringReader = new StringReader(mainXml))
             using (var xmlReader = XmlReader.Create(stringReader))
             {
-                while (xmlReader.ReadToFollowing("macro"))
+                // ReadOuterXml leaves the reader on the node after a macro, which may already be
+                // the next macro; ReadToFollowing would step over it.
+                while (xmlReader.IsStartElement("macro") || xmlReader.ReadToFollowing("macro"))
                 {
                     var macroName = xmlReader.GetAttribute("name");
 
                     if (string.IsNullOrEmpty(macroName))
                     {
                         Tracer.Warning("No macro name");
+                        xmlReader.Read();
                         continue;
                     }
 
@@ -890,6 +896,7 @@ namespace Zalbevan
                     if (isCommand != areCommands)
                     {
                         Tracer.Warning($"Macro '{macroName}' type mismatch");
+                        xmlReader.Read();
                         continue;
                     }
 

@@ -89,7 +89,9 @@ namespace Zalbevan
                 return false;
             }
 
-            while (xmlReader.ReadToFollowing("touch_page"))
+            // ReadOuterXml leaves the reader on the node after a page, which may already be the
+            // next page; ReadToFollowing would step over it.
+            while (xmlReader.IsStartElement("touch_page") || xmlReader.ReadToFollowing("touch_page"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("displayName");
@@ -99,12 +101,13 @@ namespace Zalbevan
                 if (String.IsNullOrEmpty(name))
                 {
                     Tracer.Warning("No name for 'touch_page'");
+                    xmlReader.Read();
                     continue;
                 }
 
                 var page = this.TouchPages.CreateItem(name, displayName);
-                // ReadOuterXml moves the reader past this page, so the next ReadToFollowing goes
-                // to the next sibling page.
+                // ReadOuterXml moves the reader past this page, so the next search goes to the
+                // next sibling page.
                 var xml = xmlReader.ReadOuterXml();
                 page.Commands.Read(xml);
             }
@@ -120,7 +123,7 @@ namespace Zalbevan
                 return false;
             }
 
-            while (xmlReader.ReadToFollowing("encoder_page"))
+            while (xmlReader.IsStartElement("encoder_page") || xmlReader.ReadToFollowing("encoder_page"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("displayName");
@@ -128,6 +131,7 @@ namespace Zalbevan
                 if (String.IsNullOrEmpty(name))
                 {
                     Tracer.Warning("No name for 'encoder_page'");
+                    xmlReader.Read();
                     continue;
                 }
 
@@ -148,7 +152,7 @@ namespace Zalbevan
                 return false;
             }
 
-            while (xmlReader.ReadToFollowing("wheel_page"))
+            while (xmlReader.IsStartElement("wheel_page") || xmlReader.ReadToFollowing("wheel_page"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("displayName");
@@ -159,6 +163,7 @@ namespace Zalbevan
                 if (String.IsNullOrEmpty(name) || String.IsNullOrEmpty(template))
                 {
                     Tracer.Warning("No name or template name for 'wheel_page'");
+                    xmlReader.Read();
                     continue;
                 }
 
@@ -218,7 +223,7 @@ namespace Zalbevan
                 Tracer.Warning("'workspaces' tag not found");
             }
 
-            while (xmlReader.ReadToFollowing("workspace"))
+            while (xmlReader.IsStartElement("workspace") || xmlReader.ReadToFollowing("workspace"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("displayName");
@@ -239,6 +244,7 @@ namespace Zalbevan
                 if (String.IsNullOrEmpty(name))
                 {
                     Tracer.Warning($"No name for workspace of '{this.PluginModeName}' mode");
+                    xmlReader.Read();
                     continue;
                 }
 

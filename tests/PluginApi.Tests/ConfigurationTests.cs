@@ -1,5 +1,6 @@
 namespace Zalbevan.Tests
 {
+    using System.Linq;
     using Xunit;
 
     public class ConfigurationTests
@@ -54,6 +55,21 @@ namespace Zalbevan.Tests
             Assert.Null(commands[0]);
             Assert.NotNull(commands[1]);
             Assert.Null(commands[14]);
+        }
+
+        [Fact]
+        public void ConfigurationWithoutWhitespaceBetweenSiblingsKeepsEachOne()
+        {
+            var configuration = new PluginConfiguration2();
+            var layout = CreateLayout(configuration);
+            layout.TouchPages.CreateItem();
+            layout.TouchPages.CreateItem();
+            var xml = configuration.GetXmlString().Replace("<macro_commands />", "<macro_commands><macro name=\"One\" /><macro name=\"Two\" /></macro_commands>");
+
+            var readBack = new PluginConfiguration2();
+            Assert.True(readBack.LoadXml(System.Text.RegularExpressions.Regex.Replace(xml, @">\s+<", "><")));
+            Assert.Equal(3, readBack.GetLayout("main").TouchPages.Count);
+            Assert.Equal(2, readBack.MacroCommands.GetParameters().Count());
         }
     }
 }
