@@ -80,7 +80,10 @@ namespace Zalbevan
                     _listeningStream = stream;
                     try
                     {
-                        var iar = stream.BeginWaitForConnection(this.HandleConnection, stream);
+                        // A client already waiting completes the call at once, on this thread;
+                        // the handler runs on its own task, as it waits for this loop to listen on
+                        // the next instance.
+                        var iar = stream.BeginWaitForConnection(ar => Task.Run(() => this.HandleConnection(ar)), stream);
                         // Waits for either a client connection or Stop; index 1 is the shutdown
                         // event.
                         var index = WaitHandle.WaitAny(new WaitHandle[] { iar.AsyncWaitHandle, _shutdownEvent });
