@@ -80,9 +80,9 @@ namespace Zalbevan.Tests
                     {
                         leaving.Connect(1000);
                     }
+                    var answered = System.Threading.Tasks.Task.Run(() => client.SendAndReceive("question", out var reply) && reply == "reply to question");
+                    Assert.True(answered.Wait(5000) && answered.Result);
                 }
-                var answered = System.Threading.Tasks.Task.Run(() => client.SendAndReceive("question", out var reply) && reply == "reply to question");
-                Assert.True(answered.Wait(5000) && answered.Result);
 
                 // More requests than the server has pipe instances.
                 String response = null;
