@@ -676,9 +676,7 @@ namespace Zalbevan
             using (var stringReader = new StringReader(mainXml))
             using (var xmlReader = XmlReader.Create(stringReader))
             {
-                // ReadOuterXml leaves the reader on the node after a macro, which may already be
-                // the next macro; ReadToFollowing would step over it.
-                while (xmlReader.IsStartElement("macro") || xmlReader.ReadToFollowing("macro"))
+                while (xmlReader.ReadToCurrentOrFollowing("macro"))
                 {
                     // A macro without a name is skipped with a warning. Its body is not consumed,
                     // so the search continues inside it.
@@ -875,9 +873,7 @@ namespace Zalbevan
             using (var stringReader = new StringReader(mainXml))
             using (var xmlReader = XmlReader.Create(stringReader))
             {
-                // ReadOuterXml leaves the reader on the node after a macro, which may already be
-                // the next macro; ReadToFollowing would step over it.
-                while (xmlReader.IsStartElement("macro") || xmlReader.ReadToFollowing("macro"))
+                while (xmlReader.ReadToCurrentOrFollowing("macro"))
                 {
                     var macroName = xmlReader.GetAttribute("name");
 

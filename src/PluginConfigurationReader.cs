@@ -105,9 +105,7 @@ namespace Zalbevan
                 throw new InvalidOperationException("'actions' tag not found");
             }
 
-            // ReadOuterXml leaves the reader on the node after the group, which may already be the
-            // next group; ReadToFollowing would step over it.
-            while(reader.IsStartElement("group") || reader.ReadToFollowing("group"))
+            while(reader.ReadToCurrentOrFollowing("group"))
             {
                 var groupName = reader.GetAttribute("displayName") ?? "";
                 // ReadOuterXml moves the reader past the whole group, so the next search starts
@@ -273,8 +271,7 @@ namespace Zalbevan
                 throw new InvalidOperationException("'layouts' tag not found");
             }
 
-            // As with groups, the node after a layout's ReadOuterXml may be the next layout.
-            while(reader.IsStartElement("layout") || reader.ReadToFollowing("layout"))
+            while(reader.ReadToCurrentOrFollowing("layout"))
             {
                 var layoutName = reader.GetAttribute("name");
 
@@ -459,8 +456,7 @@ namespace Zalbevan
             }
             var result = new List<PluginMode>();
 
-            // As with groups, the node after a mode's ReadOuterXml may be the next mode.
-            while(reader.IsStartElement("mode") || reader.ReadToFollowing("mode"))
+            while(reader.ReadToCurrentOrFollowing("mode"))
             {
                 var os = reader.GetAttribute("os");
 

@@ -64,9 +64,8 @@ namespace Zalbevan
                     return;
                 }
                 // HasSubModes consumes the mode element through ReadOuterXml, so nested modes are
-                // not visited by this loop. The reader is then on the node after the mode, which
-                // may already be the next mode; ReadToFollowing would step over it.
-                while (reader.IsStartElement("mode") || reader.ReadToFollowing("mode"))
+                // not visited by this loop.
+                while (reader.ReadToCurrentOrFollowing("mode"))
                 {
                     //
                     bool HasSubModes()
@@ -142,8 +141,7 @@ namespace Zalbevan
                 this._commandNames.AddRange(GenericActions.GetActionNames(true));
                 this._adjustmentNames.AddRange(GenericActions.GetActionNames(false));
                 //
-                // As with modes, the node after a group's ReadOuterXml may be the next group.
-                while (reader.IsStartElement("group") || reader.ReadToFollowing("group"))
+                while (reader.ReadToCurrentOrFollowing("group"))
                 {
                     var groupName = reader.GetAttribute("displayName");
                     this.CheckName(groupName, "Group");
@@ -212,8 +210,7 @@ namespace Zalbevan
         {
             using (var reader = XmlReader.Create(new StringReader(xml)))
             {
-                // As with modes, the node after a layout's ReadOuterXml may be the next layout.
-                while (reader.IsStartElement("layout") || reader.ReadToFollowing("layout"))
+                while (reader.ReadToCurrentOrFollowing("layout"))
                 {
                     var layoutName = reader.GetAttribute("name");
                     this.CheckName(layoutName, "Layout");

@@ -89,9 +89,7 @@ namespace Zalbevan
                 return false;
             }
 
-            // ReadOuterXml leaves the reader on the node after a page, which may already be the
-            // next page; ReadToFollowing would step over it.
-            while (xmlReader.IsStartElement("touch_page") || xmlReader.ReadToFollowing("touch_page"))
+            while (xmlReader.ReadToCurrentOrFollowing("touch_page"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("displayName");
@@ -123,7 +121,7 @@ namespace Zalbevan
                 return false;
             }
 
-            while (xmlReader.IsStartElement("encoder_page") || xmlReader.ReadToFollowing("encoder_page"))
+            while (xmlReader.ReadToCurrentOrFollowing("encoder_page"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("displayName");
@@ -152,7 +150,7 @@ namespace Zalbevan
                 return false;
             }
 
-            while (xmlReader.IsStartElement("wheel_page") || xmlReader.ReadToFollowing("wheel_page"))
+            while (xmlReader.ReadToCurrentOrFollowing("wheel_page"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("displayName");
@@ -223,7 +221,7 @@ namespace Zalbevan
                 Tracer.Warning("'workspaces' tag not found");
             }
 
-            while (xmlReader.IsStartElement("workspace") || xmlReader.ReadToFollowing("workspace"))
+            while (xmlReader.ReadToCurrentOrFollowing("workspace"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("displayName");

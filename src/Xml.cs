@@ -43,6 +43,13 @@ namespace Zalbevan
             return UInt32.TryParse(attributeValue, out var parsedValue) ? parsedValue : defaultValue;
         }
 
+        /// <summary>
+        /// ReadOuterXml leaves the reader on the node after the element it read, which may already
+        /// be the next element of that name; ReadToFollowing alone would step over it.
+        /// </summary>
+        public static Boolean ReadToCurrentOrFollowing(this XmlReader xmlReader, String name)
+            => xmlReader.IsStartElement(name) || xmlReader.ReadToFollowing(name);
+
         // MARK: XmlWriter
 
         public static void WriteAttributeStringIfNotEmpty(this XmlWriter xmlWriter, String localName, String value)
