@@ -38,20 +38,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             }
         }
 
-        protected override void OnEncoderEvent(DeviceEncoderEvent deviceEncoderEvent)
-        {
-            // The adjustment ratio scales the clicks as ExecuteActionRatio scales the moves.
-            var clicks = deviceEncoderEvent.Clicks;
-            if (this.AdjustmentRatio > 1)
-            {
-                clicks *= this.AdjustmentRatio;
-            }
-            else if (this.AdjustmentRatio < -1)
-            {
-                clicks /= Math.Abs(this.AdjustmentRatio);
-            }
-            this.ExecuteAction(this.Adjustment, clicks);
-        }
+        protected override void OnEncoderEvent(DeviceEncoderEvent deviceEncoderEvent) => this.ExecuteAction(this.Adjustment, ApplyRatio(this.AdjustmentRatio, deviceEncoderEvent.Clicks));
 
         protected override void OnTouchEvent(DeviceTouchEvent deviceTouchEvent)
         {
@@ -98,14 +85,15 @@ namespace Zalbevan.Devices.Zalbevan2Devices
 
         protected override BitmapImage CreateDemoImage() => EmbeddedResources.ReadImage("Zalbevan.Zalbevan2Devices.WheelTools.WheelToolGenericAxes.png");
 
+        private void ExecuteActionRatio(Int32 index, Int32 delta) => this.ExecuteAction(this.Actions[index], ApplyRatio(this.ActionsRatio[index], delta));
+
         /// <summary>
         /// A ratio above 1 multiplies the delta, below -1 divides it (integer, toward zero), and
         /// -1, 0 and 1 pass it unchanged. With ratio 3, delta 2 gives 6; with ratio -3, delta 2
         /// gives 0.
         /// </summary>
-        private void ExecuteActionRatio(Int32 index, Int32 delta)
+        private static Int32 ApplyRatio(Int32 ratio, Int32 delta)
         {
-            var ratio = this.ActionsRatio[index];
             if (ratio > 1)
             {
                 delta *= ratio;
@@ -114,7 +102,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             {
                 delta /= Math.Abs(ratio);
             }
-            this.ExecuteAction(this.Actions[index], delta);
+            return delta;
         }
     }
 }
